@@ -1,0 +1,10 @@
+namespace MobileTimesheet.Interfaces
+{
+    public interface IFileManager
+    {
+        /// <summary>
+        /// Writes data to filePath; the bool reports whether the save succeeded.
+        /// </summary>
+        bool SaveFile(byte[] data, string filePath);
+    }
+}

@@ -1,0 +1,13 @@
+namespace MobileTimesheet.Modules.Timesheets
+{
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+
+    /// <summary>
+    /// Copy timesheet page.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CopyTimesheetPage : BaseContentPage<CopyTimesheetViewModel>
+    {
+    }
+}
