@@ -22,6 +22,20 @@ namespace MobileTimesheet.Models.Enums
         /// The only status without a Description, so any lookup of that attribute finds nothing
         /// here.
         /// </summary>
-        Ignored
+        Ignored,
+        [Description("Accepted")] Accepted,
+        [Description("Updated")] Updated,
+        [Description("Processed")] Processed,
+        [Description("Failed")] Failed,
+        [Description("Updating")] Updating,
+        [Description("Auto Confirm")] AutoConfirm,
+        [Description("Booked")] Booked,
+        [Description("Recall")] Recall,
+        [Description("Declined")] Declined,
+        [Description("First Party Rejected")] FIRST_PARTY_REJECTED,
+        [Description("Second Party Rejected")] SECOND_PARTY_REJECTED,
+        [Description("Invoiced")] INVOICED,
+        [Description("Return To Draft")] RETURN_TO_DRAFT,
+        [Description("Invalid")] INVALID
     }
 }

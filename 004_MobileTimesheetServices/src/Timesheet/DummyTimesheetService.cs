@@ -23,7 +23,7 @@ namespace MobileTimesheet.Services.Timesheet
         /// A change to the Shift of one entry shows up on all entries, including those in lists
         /// returned earlier or later.
         /// </summary>
-        readonly Shift _shift;
+        readonly Models.Shift _shift;
 
         /// <summary>
         /// The shift is built once per service instance, so all lists from the same instance share
@@ -35,7 +35,7 @@ namespace MobileTimesheet.Services.Timesheet
             // is an 8 hour window. This does not match the 06:30 to 18:30 worked hours on the
             // entries, which span 12 hours. Nothing here derives one from the other, so a screen
             // that compares them will see the gap.
-            _shift = new Shift
+            _shift = new Models.Shift
                 {
                     Code = "A01",
                     ScheduleIn = "1400",
