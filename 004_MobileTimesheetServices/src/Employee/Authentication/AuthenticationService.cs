@@ -128,7 +128,7 @@ namespace MobileTimesheet.Services.Employee.Authentication
 
             var client = new HttpClient(new HttpClientHandler());
 
-            var response = await client.GetAsync("https://www.tenant-directory.example/_l0cal.json");
+            var response = await client.GetAsync(Constants.TenantDirectoryUrl);
 
             if (!response.IsSuccessStatusCode)
             {
