@@ -1,11 +1,4 @@
-using MobileTimesheet.Behaviors;
 using MobileTimesheet.Converters;
-using MobileTimesheet.Properties;
-using MobileTimesheet.ViewModels.Authentication;
-using MobileTimesheet.Views.Home;
-using MobileTimesheet.Views.Authentication;
-using MobileTimesheet.Views.Holiday;
-using MobileTimesheet.Rest;
 using Sextant.XamForms;
 using System;
 using System.Collections.Generic;
@@ -13,9 +6,7 @@ using System.ComponentModel.DataAnnotations;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 using Splat;
-using MobileTimesheet.SignalR;
 using ReactiveUI;
-using MobileTimesheet.Views.Timesheet;
 using Akavache;
 using MobileTimesheet.Models;
 using System.Reactive.Linq;
@@ -23,13 +14,10 @@ using MobileTimesheet.Interfaces;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using AutoMapper;
-using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
-using MobileTimesheet.Services.Version;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter;
-using MobileTimesheet.Services.Interfaces;
 using Syncfusion.Licensing;
 
 [assembly: XamlCompilation(XamlCompilationOptions.Compile)]

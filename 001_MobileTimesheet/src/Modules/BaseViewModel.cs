@@ -5,7 +5,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using MobileTimesheet.Modules.Profiles;
 using MobileTimesheet.Services.Employee.Authentication;
-using Pradana.Services.EventArgs;
+using MobileTimesheet.Services.EventArgs;
 using ReactiveUI;
 using Sextant;
 using Splat;

@@ -76,14 +76,4 @@ namespace MobileTimesheet.Models
         public string FilePath { get; set; }
         public byte[] FileBytes { get; set; }
     }
-
-    /// <summary>
-    /// Raised where a call needs the network and the device has none.
-    /// </summary>
-    public class NoInternetException : Exception
-    {
-        public NoInternetException() : base("No internet connection. Please check your connection and try again.")
-        {
-        }
-    }
 }

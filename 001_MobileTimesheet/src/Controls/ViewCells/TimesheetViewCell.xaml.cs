@@ -1,4 +1,4 @@
-using MobileTimesheet.ViewModels;
+using MobileTimesheet.Controls.ViewCells;
 using ReactiveUI;
 using ReactiveUI.XamForms;
 using System;

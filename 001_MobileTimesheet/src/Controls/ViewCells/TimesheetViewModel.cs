@@ -67,13 +67,13 @@ namespace MobileTimesheet.Controls.ViewCells
                 // Statuses not listed here leave ImageSource unchanged.
                 switch (value)
                 {
-                    case TimesheetStatus.DRAFT:
+                    case TimesheetStatus.Draft:
                         ImageSource = "ic_draft.png";
                         break;
-                    case TimesheetStatus.CONFIRMED:
+                    case TimesheetStatus.Confirmed:
                         ImageSource = "ic_confirm.png";
                         break;
-                    case TimesheetStatus.APPROVED:
+                    case TimesheetStatus.Approved:
                         ImageSource = "ic_lock.png";
                         break;
                     case TimesheetStatus.FIRST_PARTY_REJECTED:
@@ -81,7 +81,7 @@ namespace MobileTimesheet.Controls.ViewCells
                     case TimesheetStatus.INVOICED:
                         ImageSource = "ic_lock.png";
                         break;
-                    case TimesheetStatus.CANCELLED:
+                    case TimesheetStatus.Cancelled:
                     case TimesheetStatus.RETURN_TO_DRAFT:
                     case TimesheetStatus.INVALID:
                         ImageSource = "ic_draft.png";

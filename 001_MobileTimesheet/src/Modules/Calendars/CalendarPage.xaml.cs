@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileTimesheet.Modules.Calendars
 {
-    [XamlFilePathAttribute("Modules\\Calendars\\CalendarPage.xaml")]
     public partial class CalendarPage : BaseContentPage<CalendarViewModel>
     {
         private LegendPopupPage _popupPage;

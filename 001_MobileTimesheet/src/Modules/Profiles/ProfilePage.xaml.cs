@@ -1,5 +1,3 @@
-using MobileTimesheet.Modules.Commons;
-using MobileTimesheet.Modules.Infrastructure;
 using ReactiveUI;
 using Rg.Plugins.Popup.Pages;
 using System.Reactive;

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Collections.ObjectModel;
 using Acr.UserDialogs;
 using MobileTimesheet.Controls.ViewCells;

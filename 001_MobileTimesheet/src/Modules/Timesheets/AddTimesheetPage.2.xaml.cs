@@ -8,7 +8,6 @@ using System;
 
 namespace MobileTimesheet.Modules.Timesheets
 {
-    [XamlFilePath("Modules\\Timesheets\\AddTimesheetPage.xaml")]
     public partial class AddTimesheetPage : BaseContentPage<AddTimesheetViewModel>
     {
         /// <summary>

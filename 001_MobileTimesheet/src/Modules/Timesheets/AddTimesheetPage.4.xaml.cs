@@ -7,11 +7,6 @@ namespace MobileTimesheet.Modules.Timesheets
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddTimesheetPage : BaseContentPage<AddTimesheetViewModel>
     {
-        public AddTimesheetPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one row per attachment: its file name and a delete button.
         /// </summary>

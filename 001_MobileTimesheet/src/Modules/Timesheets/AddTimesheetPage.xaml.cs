@@ -16,6 +16,8 @@ namespace MobileTimesheet.Modules.Timesheets
         public AddTimesheetPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(OverTimesLayout, new DataTemplate(LoadDataTemplate));
+            BindableLayout.SetItemTemplate(StacklayoutAttachments, CreateAttachmentTemplate());
 
             // Pickers show the Description of each item; approvers show Name. These paths are
             // resolved by reflection, so renaming either property on the model leaves the picker

@@ -17,6 +17,7 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Rg.Plugins.Popup.Extensions;
 using Sextant;
+using Splat;
 using Syncfusion.SfCalendar.XForms;
 using System;
 using System.Collections.Generic;
@@ -25,6 +26,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
@@ -226,6 +228,296 @@ namespace MobileTimesheet.Modules.Timesheets
         bool isFirstTimeProcessing = false;
 
         readonly bool _isLocked = false;
+
+        /// <summary>
+        /// A given timesheet opens the form in edit mode; without one a new draft is made for the
+        /// selected date. Services not passed in come from the Splat locator.
+        /// </summary>
+        public AddTimesheetViewModel(DateTime selectedDate,
+                                     Timesheet timesheet = null,
+                                     IParameterViewStackService navigationService = null,
+                                     ITimesheetService timesheetService = null,
+                                     IProjectService projectService = null,
+                                     ICalendarService calendarService = null,
+                                     IShiftService shiftService = null,
+                                     IOvertimeService overtimeService = null,
+                                     ISupervisorService supervisorService = null,
+                                     IUserDialogs userDialogs = null) : base(navigationService)
+        {
+            _timesheetService = timesheetService ?? Locator.Current.GetService<ITimesheetService>();
+            _projectService = projectService ?? Locator.Current.GetService<IProjectService>();
+            _calendarService = calendarService ?? Locator.Current.GetService<ICalendarService>();
+            _shiftService = shiftService ?? Locator.Current.GetService<IShiftService>();
+            _overtimeService = overtimeService ?? Locator.Current.GetService<IOvertimeService>();
+            _supervisorService = supervisorService ?? Locator.Current.GetService<ISupervisorService>();
+            _userDialogs = userDialogs ?? Locator.Current.GetService<IUserDialogs>();
+
+            IsInEditMode = timesheet != null;
+            // In edit mode the first shift chosen is the saved one, whose hours are kept.
+            isFirstTimeProcessing = IsInEditMode;
+            MinimumDate = DateTime.Today.AddMonths(-1);
+            MaximumDate = DateTime.Today;
+            SelectedDate = selectedDate;
+            PrevSelectedShiftIndex = -1;
+            SaveOTText = "Add OT";
+            OverTimes = new ObservableCollection<TimeSheet_Overtime>();
+            Attachments = new ObservableCollection<Attachment>();
+            DeleteTimesheetInteraction = new Interaction<SubmitTimesheetException, bool>();
+            prevSelectedApp1PostID = timesheet?.App1PostID;
+            prevSelectedApp2PostID = timesheet?.App2PostID;
+            FillDataInEditMode(timesheet);
+            IsOvertimeToggled = IsOvertime;
+            attachmentKey = IsInEditMode ? AttachmentKey(timesheet) : null;
+
+            // The lookup lists; in edit mode each picker is set to the saved code.
+            GetProjects = ReactiveCommand.CreateFromObservable(() => _projectService.GetAllProjects());
+            GetProjects.ObserveOn(RxApp.MainThreadScheduler).Subscribe(projects =>
+            {
+                Projects = projects.ToList();
+                SelectedProject = Projects.FirstOrDefault(x => x.Code == (SelectedProject?.Code ?? timesheet?.ProjectCode));
+            });
+
+            GetLocations = ReactiveCommand.CreateFromObservable(() => _calendarService.GetLocations());
+            GetLocations.ObserveOn(RxApp.MainThreadScheduler).Subscribe(locations =>
+            {
+                Locations = locations.ToList();
+                SelectedLocation = Locations.FirstOrDefault(x => x.Code == (SelectedLocation?.Code ?? timesheet?.Location?.Code));
+            });
+
+            GetShifts = ReactiveCommand.CreateFromObservable(() => _shiftService.GetAllShifts());
+            GetShifts.ObserveOn(RxApp.MainThreadScheduler).Subscribe(shifts =>
+            {
+                Shifts = shifts.ToList();
+                SelectedShift = Shifts.FirstOrDefault(x => x.Code == (SelectedShift?.Code ?? timesheet?.Shift?.Code));
+            });
+
+            // Approver 1 and 2 are picked from the supervisors of AppType 1 and 2.
+            GetSupervisors = ReactiveCommand.CreateFromObservable(() => _supervisorService.GetSupervisors());
+            GetSupervisors.ObserveOn(RxApp.MainThreadScheduler).Subscribe(supervisors =>
+            {
+                Supervisors = supervisors.ToList();
+                FilteredApprover1 = Supervisors.Where(x => x.AppType == 1).ToList();
+                FilteredApprover2 = Supervisors.Where(x => x.AppType == 2).ToList();
+                SelectedApprover1 = FilteredApprover1.FirstOrDefault(x => x.AppPostID == prevSelectedApp1PostID);
+                SelectedApprover2 = FilteredApprover2.FirstOrDefault(x => x.AppPostID == prevSelectedApp2PostID);
+            });
+            this.WhenAnyValue(x => x.SelectedApprover1).Where(x => x != null).Subscribe(x => prevSelectedApp1PostID = x.AppPostID);
+            this.WhenAnyValue(x => x.SelectedApprover2).Where(x => x != null).Subscribe(x => prevSelectedApp2PostID = x.AppPostID);
+
+            // The overtime types are those of the selected shift.
+            _getOvertimesFromShift = ReactiveCommand.CreateFromObservable((Shift shift) => _overtimeService.GetOvertimes(shift.Code));
+            _getOvertimesFromShift.ObserveOn(RxApp.MainThreadScheduler).Subscribe(overtimes =>
+            {
+                OvertimeTypes = overtimes.ToList();
+                SelectedOvertimeType = OvertimeTypes.FirstOrDefault(x => x.Code == (SelectedOvertimeType?.Code ?? timesheet?.OvertimeTypeCode));
+            });
+            GetOvertimeTypes = ReactiveCommand.CreateFromObservable(() => SelectedShift == null
+                ? Observable.Return<IList<Overtime>>(new List<Overtime>())
+                : _getOvertimesFromShift.Execute(SelectedShift));
+
+            foreach (var command in new IHandleObservableErrors[] { GetProjects, GetLocations, GetShifts, GetSupervisors, _getOvertimesFromShift, GetOvertimeTypes })
+            {
+                command.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
+            }
+
+            // The activities are those of the selected project.
+            this.WhenAnyValue(x => x.SelectedProject).Subscribe(project =>
+            {
+                Activities = project?.Activities?.ToList() ?? new List<Activity>();
+                SelectedActivity = Activities.FirstOrDefault(x => x.Code == (SelectedActivity?.Code ?? timesheet?.Activity?.Code));
+            });
+
+            // A shift choice sets the worked hours and loads its overtime types.
+            this.WhenAnyValue(x => x.SelectedShift).Where(x => x != null).Subscribe(shift =>
+            {
+                if (isFirstTimeProcessing)
+                {
+                    isFirstTimeProcessing = false;
+                }
+                else
+                {
+                    UpdateWorkHours(shift);
+                }
+
+                _getOvertimesFromShift.Execute(shift).Subscribe(_ => { }, _ => { });
+            });
+
+            _isTrainingOrMeeting = this.WhenAnyValue(x => x.SelectedActivity)
+                .Select(activity => new Timesheet { Activity = activity }.IsTrainingMeetingVisible)
+                .ToProperty(this, nameof(IsTrainingOrMeeting));
+
+            // "h.mm" from the overtime hours, the end a day later with +1 day.
+            _totalActualOvertimeHours = this.WhenAnyValue(x => x.OvertimeHoursFrom, x => x.OvertimeHoursTo, x => x.IsAddOneDay,
+                    (from, to, addOneDay) =>
+                    {
+                        var span = (addOneDay ? to.Add(TimeSpan.FromDays(1)) : to) - from;
+                        return span > TimeSpan.Zero ? $"{(int)span.TotalHours}.{span.Minutes:00}" : "0.00";
+                    })
+                .ToProperty(this, nameof(TotalActualOvertimeHours));
+
+            // Overtime needs a shift, since its types come from the shift.
+            _canAddOvertime = this.WhenAnyValue(x => x.SelectedShift)
+                .Select(shift => shift != null && !_isLocked)
+                .ToProperty(this, nameof(CanAddOvertime));
+
+            // A shift that is not a working day is saved without hours, so they can't be edited.
+            this.WhenAnyValue(x => x.SelectedShift)
+                .Select(shift => (shift?.IsInWorkingDay ?? true) && !_isLocked)
+                .ToPropertyEx(this, x => x.CanEditWorkingHour);
+
+            this.WhenAnyValue(x => x.IsOvertimeToggled).Subscribe(isToggled => IsOvertime = isToggled);
+
+            Save = ReactiveCommand.CreateFromTask(async () =>
+            {
+                await SaveDraft(timesheet);
+            });
+            Save.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
+            Save.SelectMany(x => NavigationService.PopToRootPage(true)).Subscribe();
+
+            // Only a saved draft can be deleted, after the user confirms.
+            Delete = ReactiveCommand.CreateFromObservable(() =>
+                _userDialogs.ConfirmAsync("Are you sure want to delete this timesheet?")
+                    .ToObservable()
+                    .SelectMany(isConfirmed => isConfirmed
+                        ? _timesheetService.DeleteTimesheet(timesheet.Id).SelectMany(x => NavigationService.PopToRootPage(true))
+                        : Observable.Return(Unit.Default)),
+                Observable.Return(IsInEditMode));
+            Delete.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
+
+            // Every draft is confirmed, as the service does it.
+            Confirm = ReactiveCommand.CreateFromObservable(() =>
+                _timesheetService.ConfirmAllTimesheets().SelectMany(x => NavigationService.PopToRootPage(true)));
+            Confirm.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
+
+            // The draft is saved, then submitted with its attachments, as the submit list does for
+            // each checked day.
+            Submit = ReactiveCommand.CreateFromTask(async () =>
+            {
+                Interactions.LoadingStarted.Handle(Unit.Default).Subscribe();
+                var draft = await SaveDraft(timesheet);
+                var docRef = await _timesheetService.SubmitTimesheet(draft);
+                var parts = Attachments.Select(x => new Refit.StreamPart(new System.IO.MemoryStream(x.FileBytes ?? new byte[0]), x.FileName)).ToList();
+                await _timesheetService.SubmitAttachment(parts, docRef, "TMESHT");
+                await _timesheetService.ChangeStatusTimesheet(draft.Id, TimesheetStatus.Submitted);
+                Interactions.LoadingFinished.Handle(Unit.Default).Subscribe();
+            });
+            Submit.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
+            Submit.SelectMany(x => NavigationService.PopToRootPage(true)).Subscribe();
+
+            // Prev and next step through the saved timesheets, as the detail page does.
+            var nextTimesheetObs = IsInEditMode ? _timesheetService.GetNextTimesheet(timesheet.Id) : Observable.Return<Timesheet>(null);
+            GoToNextDetail = ReactiveCommand.CreateFromObservable(() => nextTimesheetObs, nextTimesheetObs.Select(x => x != null));
+            var prevTimesheetObs = IsInEditMode ? _timesheetService.GetPrevTimesheet(timesheet.Id) : Observable.Return<Timesheet>(null);
+            GoToPrevDetail = ReactiveCommand.CreateFromObservable(() => prevTimesheetObs, prevTimesheetObs.Select(x => x != null));
+            foreach (var command in new[] { GoToNextDetail, GoToPrevDetail })
+            {
+                command.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
+                command.SelectMany(x => x.Status == TimesheetStatus.Draft
+                        ? NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), resetStack: true, animate: true)
+                        : NavigationService.PushPage(new DetailTimesheetViewModel(x), resetStack: true, animate: true))
+                    .Subscribe();
+            }
+
+            CopyTimesheet = ReactiveCommand.CreateFromObservable(() =>
+                NavigationService.PushPage(new CopyTimesheetViewModel(timesheet), resetStack: true, animate: true),
+                Observable.Return(IsInEditMode));
+
+            // Attachments are read from the offline cache first, then from the server.
+            LoadAttachmentsCommand = ReactiveCommand.CreateFromTask(async () =>
+            {
+                if (attachmentKey == null) return;
+                var attachments = await _timesheetService.GetOfflineAttachments(attachmentKey);
+                if (!attachments.Any() && !string.IsNullOrEmpty(timesheet.DocumentReference))
+                {
+                    attachments = await _timesheetService.GetOnlineAttachments(timesheet.DocumentReference, "TMESHT");
+                    foreach (var attachment in attachments)
+                    {
+                        attachment.FileBytes = Convert.FromBase64String(attachment.FileString);
+                        attachment.FilePath = AttachmentHelper.SaveFile(attachment.FileBytes, attachment.FileName);
+                    }
+
+                    await _timesheetService.AddOfflineAttachments(attachmentKey, attachments);
+                }
+
+                foreach (var attachment in attachments)
+                {
+                    Attachments.Add(attachment);
+                }
+            });
+            LoadAttachmentsCommand.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
+            LoadAttachmentsCommand.Execute().Subscribe();
+
+            // A picked file is attached; it is kept with the draft when the draft is saved.
+            OpenMenuCommand = ReactiveCommand.CreateFromTask(async () =>
+            {
+                var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions());
+                if (file == null) return;
+                using (var stream = file.GetStream())
+                using (var memory = new System.IO.MemoryStream())
+                {
+                    await stream.CopyToAsync(memory);
+                    Attachments.Add(new Attachment
+                    {
+                        FileName = System.IO.Path.GetFileName(file.Path),
+                        FilePath = file.Path,
+                        FileBytes = memory.ToArray(),
+                        FileString = Convert.ToBase64String(memory.ToArray())
+                    });
+                }
+            });
+            OpenMenuCommand.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
+
+            DeleteAttachmentCommand = ReactiveCommand.CreateFromTask<Attachment>(async x =>
+            {
+                if (!await _userDialogs.ConfirmAsync("Are you sure want to delete this attachment?")) return;
+                Attachments.Remove(x);
+                if (!string.IsNullOrEmpty(attachmentKey))
+                {
+                    await _timesheetService.RemoveOfflineAttachments(attachmentKey);
+                    await _timesheetService.AddOfflineAttachments(attachmentKey, Attachments);
+                }
+
+                // Only an attachment that came from the server is deleted there.
+                if (x.FilePk != 0)
+                {
+                    await _timesheetService.RemoveOnlineAttachment(x.FilePk, x.FileName);
+                }
+            });
+            DeleteAttachmentCommand.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
+        }
+
+        /// <summary>
+        /// The offline attachments of a timesheet are kept under this key, as on the detail and
+        /// submit pages.
+        /// </summary>
+        private static string AttachmentKey(Timesheet timesheet) =>
+            "Attachment_" + timesheet.ProjectName + "_" + timesheet.ProjectCode + "_" + timesheet.TimesheetDate.Date.ToString("ddMMyyyhhmmss");
+
+        /// <summary>
+        /// Validates the form, then adds the new draft or edits the saved one, with its
+        /// attachments.
+        /// </summary>
+        private async Task<Timesheet> SaveDraft(Timesheet timesheet)
+        {
+            ValidateRequiredFields();
+            ValidateHours();
+            var draft = CreateTimesheet(timesheet);
+            await _timesheetService.ValidateTimesheet(draft);
+            if (IsInEditMode)
+            {
+                await _timesheetService.EditTimesheet(draft);
+                await _timesheetService.RemoveOfflineAttachments(attachmentKey);
+            }
+            else
+            {
+                await _timesheetService.AddTimesheet(draft);
+            }
+
+            attachmentKey = AttachmentKey(draft);
+            await _timesheetService.RemoveOfflineAttachments(attachmentKey);
+            await _timesheetService.AddOfflineAttachments(attachmentKey, Attachments);
+            return draft;
+        }
 
         /// <summary>
         /// The worked hours are reset to the start and end of the chosen shift.
@@ -491,7 +783,7 @@ namespace MobileTimesheet.Modules.Timesheets
             timesheetItem.IsOvertime = IsOvertime;
             // Timesheets that were rejected or recalled go back as Recall. Every other save,
             // including a new entry, becomes Draft.
-            timesheetItem.Status = (timesheet != null && (timesheet.Status == TimesheetStatus.Reject || timesheet.Status == TimesheetStatus.Recall)) ? TimesheetStatus.Recall : TimesheetStatus.Draft;
+            timesheetItem.Status = (timesheet != null && (timesheet.Status == TimesheetStatus.Rejected || timesheet.Status == TimesheetStatus.Recall)) ? TimesheetStatus.Recall : TimesheetStatus.Draft;
             timesheetItem.Pk = timesheet?.Pk;
             // Zero marks a detail row that has not been stored yet.
             timesheetItem.DetailPk = timesheet?.DetailPk ?? 0;

@@ -9,7 +9,6 @@ using static System.String;
 
 namespace MobileTimesheet.Modules.Timesheets
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CopyTimesheetPage : BaseContentPage<CopyTimesheetViewModel> {
         private TitleView TitleView;
         private Label StatusLabel;
@@ -133,7 +132,7 @@ namespace MobileTimesheet.Modules.Timesheets
                 Setters =
                 {
                     new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White },
-                    new Setter { Property = Layout.PaddingProperty, Value = new Thickness(24, 12) },
+                    new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(24, 12) },
                     new Setter { Property = Grid.RowSpacingProperty, Value = 8d }
                 }
             });

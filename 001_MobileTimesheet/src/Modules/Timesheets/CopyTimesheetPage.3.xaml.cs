@@ -6,7 +6,6 @@ namespace MobileTimesheet.Modules.Timesheets
     /// <summary>
     /// Copy timesheet page.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CopyTimesheetPage : BaseContentPage<CopyTimesheetViewModel>
     {
     }

@@ -1,5 +1,5 @@
 using System.Reactive.Disposables;
-using MobileTimesheet.ViewModels;
+using MobileTimesheet.Controls.ViewCells;
 using ReactiveUI;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using Acr.UserDialogs;
 using Splat;
@@ -18,7 +19,6 @@ using MobileTimesheet.Models;
 using MobileTimesheet.Models.Enums;
 using ReactiveUI.XamForms;
 using MobileTimesheet.Helper;
-using MobileTimesheet.Profile;
 
 namespace MobileTimesheet.Modules.Timesheets
 {
@@ -344,12 +344,12 @@ namespace MobileTimesheet.Modules.Timesheets
                         // A draft opens the editable add screen instead of this read-only detail.
                         if (x.Status == TimesheetStatus.Draft)
                         {
-                            // With preserveStack false, the next timesheet is shown in place of
+                            // With resetStack true, the next timesheet is shown in place of
                             // the current stack instead of being pushed on top of it.
-                            return NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), preserveStack: false, animate: true);
+                            return NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), resetStack: true, animate: true);
                         }
                     
-                        return NavigationService.PushPage(new DetailTimesheetViewModel(x), preserveStack: false, animate: true);
+                        return NavigationService.PushPage(new DetailTimesheetViewModel(x), resetStack: true, animate: true);
                     })
                     .Subscribe();
 
@@ -383,16 +383,16 @@ namespace MobileTimesheet.Modules.Timesheets
 
                         if (x.Status == TimesheetStatus.Draft)
                         {
-                            return NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), preserveStack: false, animate: true);
+                            return NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), resetStack: true, animate: true);
                         }
 
-                        return NavigationService.PushPage(new DetailTimesheetViewModel(x), preserveStack: false, animate: true);
+                        return NavigationService.PushPage(new DetailTimesheetViewModel(x), resetStack: true, animate: true);
                     })
                     .Subscribe();
 
                 // The copy screen gets this same timesheet instance.
                 CopyTimesheet = ReactiveCommand.CreateFromObservable(() => 
-                    NavigationService.PushPage(new CopyTimesheetViewModel(timesheet), preserveStack: false, animate: true)
+                    NavigationService.PushPage(new CopyTimesheetViewModel(timesheet), resetStack: true, animate: true)
                 );
 
                 // IsBusy is cleared only when the whole constructor succeeds.

@@ -1,4 +1,3 @@
-using MobileTimesheet.Commons.Helpers;
 using MobileTimesheet.Controls;
 using MobileTimesheet.Controls.ViewCells;
 using MobileTimesheet.Models;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
-using MobileTimesheet.Commons.ViewModels;
 using MobileTimesheet.Controls.ViewCells;
 using MobileTimesheet.Models;
 using MobileTimesheet.Models.Enums;
@@ -138,10 +137,10 @@ namespace MobileTimesheet.Modules.Timesheets
 						            .Subscribe(x =>
 						            {
 							            IsRefreshing = false;
-							            ReloadDraftTimesheets.InvokeCommand(Observable.Return(Unit.Default));
-							            ReloadConfirmedTimesheets.InvokeCommand(Observable.Return(Unit.Default));
-							            ReloadApprovedTimesheets.InvokeCommand(Observable.Return(Unit.Default));
-							            ReloadCancelledTimesheets.InvokeCommand(Observable.Return(Unit.Default));
+							            Observable.Return(Unit.Default).InvokeCommand(ReloadDraftTimesheets);
+							            Observable.Return(Unit.Default).InvokeCommand(ReloadConfirmedTimesheets);
+							            Observable.Return(Unit.Default).InvokeCommand(ReloadApprovedTimesheets);
+							            Observable.Return(Unit.Default).InvokeCommand(ReloadCancelledTimesheets);
 						            });
 
 			// A failed refresh clears the spinner only after the loading-error interaction has

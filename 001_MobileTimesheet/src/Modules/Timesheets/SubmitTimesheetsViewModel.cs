@@ -14,7 +14,7 @@ using ReactiveUI.Fody.Helpers;
 using Splat;
 using Xamarin.Forms;
 using System.Reactive;
-using Pradana.Services;
+using Syreto.Services;
 using MobileTimesheet.Models;
 using System.Reactive.Linq;
 
@@ -206,7 +206,7 @@ namespace MobileTimesheet.Modules.Timesheets
                         !this.Timesheets.Any()
                     )
                     {
-                        return NavigationService.PopToRootPage(animated: true);
+                        return NavigationService.PopToRootPage(animate: true);
                     }
                     else
                         return Observable.Return(Unit.Default);
