@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Acr.UserDialogs;
+using MobileTimesheet.Commons;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace MobileTimesheet.Tests
+{
+    /// <summary>
+    /// Starts the app headless as the Android head does, on a clean device pointed at the
+    /// backend stand-in, and works it on the main loop.
+    /// </summary>
+    public abstract class AppTest : DeviceTest
+    {
+        protected AppTest()
+        {
+            Backend.UseTenantDirectory();
+            Forms.Init(new Android.Content.Context(), null);
+        }
+
+        protected App App { get; private set; }
+
+        protected void Start()
+        {
+            App = MainLoop.Invoke(() => new App());
+            new FormsAppCompatActivity().LoadApplication(App);
+            Idle();
+        }
+
+        protected static void Idle() => MainLoop.WaitForIdle();
+
+        protected static Page Current => HeadlessPlatform.CurrentPage;
+
+        protected static T On<T>(Func<T> function) => MainLoop.Invoke(function);
+
+        protected static void Do(Action action)
+        {
+            MainLoop.Invoke(action);
+            Idle();
+        }
+
+        /// <summary>Answers the dialog the app shows and returns what it asked.</summary>
+        protected static string Answer(string text)
+        {
+            for (var i = 0; i < 100 && DeviceDialogs.Current == null; i++) Thread.Sleep(50);
+            var message = DeviceDialogs.Current?.Message;
+            Assert.True(DeviceDialogs.Answer(text), "no dialog was shown");
+            Idle();
+            return message;
+        }
+
+        /// <summary>The element of the shown page with that x:Name.</summary>
+        protected static T Find<T>(string name) where T : Element => On(() => Current.FindByName<T>(name));
+
+        protected void SignIn(string employee = "E1001", string password = "password1")
+        {
+            Start();
+            Do(() =>
+            {
+                Find<Entry>("TenantIdEntry").Text = "DEMO";
+                Find<Entry>("EmployeeNumberEntry").Text = employee;
+                Find<Entry>("PasswordEntry").Text = password;
+            });
+            Do(() => ((IButtonController)Find<Button>("LoginButton")).SendClicked());
+        }
+    }
+}
