@@ -88,7 +88,8 @@ namespace Akavache
         {
             lock (_gate)
             {
-                File.Delete(PathOf(key));
+                var path = PathOf(key);
+                if (File.Exists(path)) File.Delete(path);
             }
             return Observable.Return(Unit.Default);
         }

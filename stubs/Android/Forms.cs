@@ -76,7 +76,10 @@ namespace Xamarin.Forms
             if (!IsInitialized)
             {
                 MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Forms), Page.AlertSignalName, async (page, alert) =>
-                    alert.SetResult(alert.Accept != null && DeviceDialogs.IsYes(await DeviceDialogs.Ask("alert", alert.Title, alert.Message))));
+                {
+                    var answer = await DeviceDialogs.Ask("alert", alert.Title, alert.Message);
+                    alert.SetResult(alert.Accept != null && DeviceDialogs.IsYes(answer));
+                });
                 MainLoop.AfterWork += HeadlessPlatform.Refresh;
             }
 
@@ -119,6 +122,8 @@ namespace Xamarin.Forms.Platform.Android
             _shown = shown;
             foreach (var visible in shown)
             {
+                // A page on screen has its platform side, so its pending alerts are shown.
+                visible.IsPlatformEnabled = true;
                 visible.SendAppearing();
             }
         }
@@ -208,7 +213,7 @@ namespace Xamarin.Forms.Platform.Android
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
     }
 
-    public class FormsAppCompatActivity : global::Android.Content.Context
+    public class FormsAppCompatActivity : global::Android.App.Activity
     {
         /// <summary>Shows the app: it starts, and its main page appears.</summary>
         public void LoadApplication(Application application) =>

@@ -7,6 +7,8 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Xamarin.Forms.Platform.Android")]
+
 namespace Xamarin.Essentials
 {
     public static class FileSystem
@@ -126,6 +128,9 @@ namespace Xamarin.Essentials
         public static string CurrentBuild => (Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0)).Build.ToString();
 
         private static string _trackedFolder;
+
+        /// <summary>A new launch of the app (Platform.Init) tracks anew.</summary>
+        internal static void BeginLaunch() => _trackedFolder = null;
 
         /// <summary>Records this launch, once per launch; the first launch on a clean device folder is the first ever.</summary>
         public static void Track()

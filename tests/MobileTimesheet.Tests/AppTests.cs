@@ -1,20 +1,25 @@
 using System.Linq;
+using System.Reactive.Linq;
 using MobileTimesheet.Modules;
 using MobileTimesheet.Modules.Calendars;
 using MobileTimesheet.Modules.Profiles;
 using MobileTimesheet.Modules.Timesheets;
+using MobileTimesheet.Services.Employee.Authentication;
+using Splat;
 using Xamarin.Forms;
 using Xunit;
 
 namespace MobileTimesheet.Tests
 {
-    public class StartTests : AppTest
+    public class StartAndLoginTests : AppTest
     {
         [Fact]
         public void ACleanDeviceStartsOnLogin()
         {
             Start();
             Assert.IsType<LoginPage>(Current);
+            Assert.True(Find<View>("TenantIdEntry").IsVisible);
+            Assert.False(Find<View>("OfflineSwitchContainer").IsVisible);
         }
 
         [Fact]
@@ -24,6 +29,53 @@ namespace MobileTimesheet.Tests
 
             var main = Assert.IsType<MainPage>(On(() => ((NavigationPage)App.MainPage).CurrentPage));
             Assert.Equal(new[] { typeof(CalendarPage), typeof(MyTimesheetsPage), typeof(ProfilePage) }, On(() => main.Children.Select(c => c.GetType()).ToArray()));
+            Assert.IsType<CalendarPage>(Current);
+            Assert.Equal("Aisyah Rahman", Find<Label>("EmployeeNameLabel").Text);
+
+            // A signed-in user starts on the tabs next time.
+            Start();
+            Assert.IsType<CalendarPage>(Current);
+        }
+
+        [Fact]
+        public void LoginNeedsBothFields()
+        {
+            Start();
+            Assert.False(Find<Button>("LoginButton").IsEnabled);
+            Do(() => Find<Entry>("EmployeeNumberEntry").Text = "E1001");
+            Assert.False(Find<Button>("LoginButton").IsEnabled);
+            Do(() => Find<Entry>("PasswordEntry").Text = "x");
+            Assert.True(Find<Button>("LoginButton").IsEnabled);
+        }
+
+        [Fact]
+        public void AWrongPasswordShowsTheServersMessage()
+        {
+            SignIn(password: "wrong");
+
+            Assert.Equal("Incorrect user ID or password", Answer("ok"));
+            Assert.IsType<LoginPage>(Current);
+        }
+
+        [Fact]
+        public void OfflineLoginFollowsAnOnlineOne()
+        {
+            SignIn();
+            On(() => Locator.Current.GetService<IAuthenticationService>().Logout().Wait());
+
+            Start();
+            Assert.True(Find<View>("OfflineSwitchContainer").IsVisible);
+            Do(() =>
+            {
+                Find<Switch>("OfflineSwitch").IsToggled = true;
+                Find<Entry>("EmployeeNumberEntry").Text = "E1001";
+                Find<Entry>("PasswordEntry").Text = "wrong";
+            });
+            Do(() => ((IButtonController)Find<Button>("LoginButton")).SendClicked());
+            Assert.Equal("Incorrect user ID or password", Answer("ok"));
+
+            Do(() => Find<Entry>("PasswordEntry").Text = "password1");
+            Do(() => ((IButtonController)Find<Button>("LoginButton")).SendClicked());
             Assert.IsType<CalendarPage>(Current);
             Assert.Equal("Aisyah Rahman", Find<Label>("EmployeeNameLabel").Text);
         }

@@ -18,15 +18,20 @@ namespace MobileTimesheet.Tests
         protected AppTest()
         {
             Backend.UseTenantDirectory();
-            Forms.Init(new Android.Content.Context(), null);
+            // Dialogs left open by an earlier test are dismissed.
+            for (var i = 0; i < 50 && DeviceDialogs.Answer("cancel"); i++) Thread.Sleep(20);
         }
 
         protected App App { get; private set; }
 
+        /// <summary>A launch of the app, as the Android head makes it.</summary>
         protected void Start()
         {
+            var activity = new FormsAppCompatActivity();
+            Forms.Init(activity, null);
+            Xamarin.Essentials.Platform.Init(activity, null);
             App = MainLoop.Invoke(() => new App());
-            new FormsAppCompatActivity().LoadApplication(App);
+            activity.LoadApplication(App);
             Idle();
         }
 
