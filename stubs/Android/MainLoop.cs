@@ -15,6 +15,7 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
         private static Thread _thread;
         private static int _pending;
+        private static int _requests;
         private static long _lastActivity;
 
         /// <summary>Work after which an unhandled exception ended, as Android would report it.</summary>
@@ -29,6 +30,18 @@ namespace Xamarin.Forms.Platform.Android
             lock (Queue)
             {
                 if (_thread != null) return;
+                // Work is not idle while an HTTP request is in flight.
+                DiagnosticListener.AllListeners.Subscribe(System.Reactive.Observer.Create<DiagnosticListener>(listener =>
+                {
+                    if (listener.Name != "HttpHandlerDiagnosticListener") return;
+                    listener.Subscribe(System.Reactive.Observer.Create<KeyValuePair<string, object>>(e =>
+                    {
+                        if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref _requests);
+                        if (e.Key != "System.Net.Http.HttpRequestOut.Stop") return;
+                        Interlocked.Decrement(ref _requests);
+                        Interlocked.Exchange(ref _lastActivity, Clock.ElapsedMilliseconds);
+                    }));
+                }));
                 _thread = new Thread(Run) { IsBackground = true, Name = "main" };
                 _thread.Start();
             }
@@ -76,7 +89,7 @@ namespace Xamarin.Forms.Platform.Android
             var start = Clock.ElapsedMilliseconds;
             while (Clock.ElapsedMilliseconds - start < limitMilliseconds)
             {
-                if (Volatile.Read(ref _pending) == 0 && Clock.ElapsedMilliseconds - Interlocked.Read(ref _lastActivity) >= quietMilliseconds)
+                if (Volatile.Read(ref _pending) == 0 && Volatile.Read(ref _requests) <= 0 && Clock.ElapsedMilliseconds - Interlocked.Read(ref _lastActivity) >= quietMilliseconds)
                 {
                     return true;
                 }

@@ -6,6 +6,7 @@ using MobileTimesheet.Commons;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using System.Reactive.Linq;
 
 namespace MobileTimesheet.Tests
 {
@@ -60,6 +61,29 @@ namespace MobileTimesheet.Tests
         /// <summary>The element of the shown page with that x:Name.</summary>
         protected static T Find<T>(string name) where T : Element => On(() => Current.FindByName<T>(name));
 
+        /// <summary>Waits for what the app does over the network, then for the main loop.</summary>
+        protected static void Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 400 && !On(condition) && DeviceDialogs.Current == null; i++) Thread.Sleep(50);
+            Idle();
+        }
+
+        protected static void UntilShown<TPage>()
+        {
+            Until(() => Current is TPage);
+            Assert.True(On(() => Current is TPage), $"{On(() => Current)} is shown; dialog: {DeviceDialogs.Current?.Message}");
+        }
+
+        protected static TViewModel ViewModel<TViewModel>() => On(() => (TViewModel)Current.BindingContext);
+
+        protected static void Tap(string name) => Do(() => ((IButtonController)Current.FindByName<Button>(name)).SendClicked());
+
+        protected static void Pick(string name, int index) => Do(() => Current.FindByName<Picker>(name).SelectedIndex = index);
+
+        /// <summary>Runs a view model command as a tap would; its errors go where the app sends them.</summary>
+        protected static void Run<TParam, TResult>(ReactiveUI.ReactiveCommand<TParam, TResult> command, TParam parameter = default) =>
+            Do(() => command.Execute(parameter).Subscribe(_ => { }, _ => { }));
+
         protected void SignIn(string employee = "E1001", string password = "password1")
         {
             Start();
@@ -70,6 +94,7 @@ namespace MobileTimesheet.Tests
                 Find<Entry>("PasswordEntry").Text = password;
             });
             Do(() => ((IButtonController)Find<Button>("LoginButton")).SendClicked());
+            Until(() => Current is MobileTimesheet.Modules.Calendars.CalendarPage);
         }
     }
 }

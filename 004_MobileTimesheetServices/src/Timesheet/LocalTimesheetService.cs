@@ -225,7 +225,7 @@ namespace MobileTimesheet.Services.Timesheet
             // Offline builds start from an empty server list, so only the cached Draft entries
             // come through. Cached Updated entries have no server record whose DetailPk they could
             // replace.
-            return Observable.Return(new List<TimesheetResponse>()).Zip(_blobCache.GetObject<IEnumerable<MobileTimesheet.Models.Timesheet>>(TimesheetKey).Select(x =>
+            return Observable.Return(new List<TimesheetResponse>()).Zip(_blobCache.GetObject<IEnumerable<MobileTimesheet.Models.Timesheet>>(TimesheetKey).Catch((KeyNotFoundException ke) => Observable.Return<IEnumerable<MobileTimesheet.Models.Timesheet>>(null)).Select(x =>
             {
                 return x?.Where(v => v.Status == TimesheetStatus.Draft || v.Status == TimesheetStatus.Updated);
             }), zip, (timesheetsResponse, localTimesheets, services) =>
@@ -366,7 +366,7 @@ namespace MobileTimesheet.Services.Timesheet
                       TimesheetDateFrom = DateTimeOffset.Now.AddYears(-1).FirstDayOfMonth(),
                       TimesheetDateTo = DateTimeOffset.Now
                   });
-              }).Zip(_blobCache.GetObject<IEnumerable<MobileTimesheet.Models.Timesheet>>(TimesheetKey).Select(x =>
+              }).Zip(_blobCache.GetObject<IEnumerable<MobileTimesheet.Models.Timesheet>>(TimesheetKey).Catch((KeyNotFoundException ke) => Observable.Return<IEnumerable<MobileTimesheet.Models.Timesheet>>(null)).Select(x =>
               {
                   // Only Draft and Updated entries are taken from the cache. Every other status
                   // comes from the server response.

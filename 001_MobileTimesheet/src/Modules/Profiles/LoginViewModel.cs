@@ -118,7 +118,7 @@ namespace MobileTimesheet.Modules.Profiles
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .SelectMany(x => Interactions.LoadingFinished.Handle(Unit.Default))
                 .SelectMany(x =>
-                    NavigationService.PushPage(new MainViewModel {}))
+                    NavigationService.PushPage(new MainViewModel(), null, true))
                 .Subscribe();
             // On platforms other than iOS and Android, VersionNumber stays null.
             if (Device.RuntimePlatform == "iOS")
