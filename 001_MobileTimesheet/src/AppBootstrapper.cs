@@ -43,6 +43,7 @@ namespace MobileTimesheet
 
         public AppBootstrapper()
         {
+            RxApp.DefaultExceptionHandler = new NavigationExceptionHandler();
             // The cache has to be named and initialized before any service reads or writes it.
             Akavache.Registrations.Start("PeopleTimesheet");
             BlobCache.ApplicationName = "PeopleTimesheet";

@@ -21,6 +21,19 @@ var timesheets = new List<TimesheetResponse>();
 var attachments = new List<(string DocRef, string DocCode, Attachment File)>();
 long nextPk = 1, nextDocRef = 1, nextFilePk = 1;
 
+// The seed's history: days before today, as the backend already holds them.
+foreach (var day in seed["timesheets"].AsArray())
+{
+    timesheets.Add(new TimesheetResponse
+    {
+        Pk = nextPk++, EmployeeNumber = (string)day["employeeNumber"], Date = DateTime.Today.AddDays(-(int)day["daysAgo"]),
+        Status = Enum.Parse<TimesheetStatus>((string)day["status"]), DocRef = $"TS{nextDocRef++:D6}",
+        Project = (string)day["project"], Location = (string)day["location"], Activity = (string)day["activity"],
+        Shiftcode = (string)day["shiftcode"], App1PostID = (string)day["app1PostID"],
+        TimesheetDailies = new[] { new TimesheetDetailRequest { Pk = nextPk++, WorkType = "NW", StartTime = (string)day["start"], EndTime = (string)day["end"] } }
+    });
+}
+
 JsonNode UserOf(string employeeNumber) =>
     seed["users"].AsArray().FirstOrDefault(u => (string)u["employeeNumber"] == employeeNumber);
 User ProfileOf(JsonNode u) => new User

@@ -10,16 +10,18 @@ using MobileTimesheet.Commons;
 namespace MobileTimesheet.Tests
 {
     /// <summary>
-    /// The TimesheetServer stand-in, started once for the test run on a free loopback port.
+    /// The TimesheetServer stand-in on a free loopback port, started afresh for each test so the
+    /// seed data is all it holds.
     /// </summary>
     public static class Backend
     {
-        private static readonly Lazy<string> Started = new Lazy<string>(Start);
+        private static Process _server;
 
-        public static string Url => Started.Value;
+        public static string Url { get; private set; }
 
-        private static string Start()
+        private static void Start()
         {
+            _server?.Kill();
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -29,8 +31,9 @@ namespace MobileTimesheet.Tests
             var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             var root = output.Parent.Parent.Parent.Parent.Parent.FullName;
             var server = Path.Combine(root, "stubs", "TimesheetServer", "bin", output.Parent.Name, output.Name, "TimesheetServer.dll");
-            var url = $"http://127.0.0.1:{port}";
-            var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{server}\" --urls {url}") { RedirectStandardOutput = true });
+            Url = $"http://127.0.0.1:{port}";
+            var process = _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{server}\" --urls {Url}") { RedirectStandardOutput = true });
+            process.BeginOutputReadLine();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => process.Kill();
 
             using (var client = new HttpClient())
@@ -39,24 +42,23 @@ namespace MobileTimesheet.Tests
                 {
                     try
                     {
-                        client.GetStringAsync(url + "/tenants.json").Wait();
+                        client.GetStringAsync(Url + "/tenants.json").Wait();
                         break;
                     }
                     catch (Exception)
                     {
-                        Thread.Sleep(200);
+                        Thread.Sleep(100);
                     }
                 }
             }
-
-            return url;
         }
 
         /// <summary>
-        /// Points the app's settings at the server and resolves the seed tenant.
+        /// Starts a fresh server and points the app's settings at it.
         /// </summary>
         public static void UseTenantDirectory()
         {
+            Start();
             Constants.TenantDirectoryUrl = Url + "/tenants.json";
             Constants.BaseEndpoint = null;
         }

@@ -6,6 +6,7 @@ using MobileTimesheet.Commons;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using Splat;
 using System.Reactive.Linq;
 
 namespace MobileTimesheet.Tests
@@ -84,6 +85,46 @@ namespace MobileTimesheet.Tests
         protected static void Run<TParam, TResult>(ReactiveUI.ReactiveCommand<TParam, TResult> command, TParam parameter = default) =>
             Do(() => command.Execute(parameter).Subscribe(_ => { }, _ => { }));
 
+        /// <summary>Shows a tab of the main page: 0 home, 1 my timesheets, 2 profile.</summary>
+        protected void Tab(int index)
+        {
+            Do(() =>
+            {
+                var main = (TabbedPage)((NavigationPage)App.MainPage).CurrentPage;
+                main.CurrentPage = main.Children[index];
+            });
+            Reloaded();
+        }
+
+        /// <summary>My Timesheets refreshes as it appears and reloads its lists a second later.</summary>
+        protected static void Reloaded()
+        {
+            Thread.Sleep(1200);
+            Idle();
+        }
+
+        protected static MobileTimesheet.Services.Timesheet.ITimesheetService Timesheets =>
+            Splat.Locator.Current.GetService<MobileTimesheet.Services.Timesheet.ITimesheetService>();
+
+        /// <summary>A draft of the seed catalogs kept on the device, as the add page saves it.</summary>
+        protected static MobileTimesheet.Models.Timesheet Draft(DateTime date, int from = 8, int to = 17)
+        {
+            var draft = new MobileTimesheet.Models.Timesheet
+            {
+                TimesheetDate = date,
+                ProjectCode = "P100",
+                ProjectName = "OFFSHORE PLATFORM A",
+                Location = new MobileTimesheet.Models.Location { Code = "SPT", Description = "SEPAT" },
+                Activity = new MobileTimesheet.Models.Activity { Code = "A1", Description = "1 - OFFSHORE WORK" },
+                Shift = new MobileTimesheet.Models.Shift { Code = "DAY", Description = "8.00 AM TO 5.00 PM", IsInWorkingDay = true },
+                WorkedHoursFrom = TimeSpan.FromHours(from),
+                WorkedHoursTo = TimeSpan.FromHours(to),
+                App1PostID = "S01"
+            };
+            Timesheets.AddTimesheet(draft).Wait();
+            return draft;
+        }
+
         protected void SignIn(string employee = "E1001", string password = "password1")
         {
             Start();
@@ -95,6 +136,17 @@ namespace MobileTimesheet.Tests
             });
             Do(() => ((IButtonController)Find<Button>("LoginButton")).SendClicked());
             Until(() => Current is MobileTimesheet.Modules.Calendars.CalendarPage);
+            Settled();
+        }
+
+        /// <summary>
+        /// Waits until the home tab has loaded its month, which rebuilds the stored timesheets.
+        /// </summary>
+        protected void Settled()
+        {
+            var home = On(() => ((App.MainPage as NavigationPage)?.RootPage as MobileTimesheet.Modules.MainPage)?.ViewModel?.CalendarViewModel);
+            for (var i = 0; i < 400 && home != null && home.ChangeMonth.IsExecuting.FirstAsync().Wait(); i++) Thread.Sleep(50);
+            Idle();
         }
     }
 }

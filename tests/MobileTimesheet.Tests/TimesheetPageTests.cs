@@ -40,6 +40,7 @@ namespace MobileTimesheet.Tests
 
             Tap("SaveButton");
             UntilShown<CalendarPage>();
+            Settled();
 
             var home = ViewModel<CalendarViewModel>();
             Assert.Contains(home.CalendarEvents, e => e.StartTime == DateTime.Today);
@@ -119,6 +120,7 @@ namespace MobileTimesheet.Tests
             Do(() => add.DeleteOTCommand.Execute(add.OverTimes[1]));
             Tap("SaveButton");
             UntilShown<CalendarPage>();
+            Settled();
 
             var saved = Assert.Single(On(() => ViewModel<CalendarViewModel>()).CalendarEvents);
             Assert.Equal(DateTime.Today, saved.StartTime);

@@ -413,13 +413,13 @@ namespace MobileTimesheet.Modules.Timesheets
             {
                 command.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
                 command.SelectMany(x => x.Status == TimesheetStatus.Draft
-                        ? NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), resetStack: true, animate: true)
-                        : NavigationService.PushPage(new DetailTimesheetViewModel(x), resetStack: true, animate: true))
+                        ? NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), animate: true)
+                        : NavigationService.PushPage(new DetailTimesheetViewModel(x), animate: true))
                     .Subscribe();
             }
 
             CopyTimesheet = ReactiveCommand.CreateFromObservable(() =>
-                NavigationService.PushPage(new CopyTimesheetViewModel(timesheet), resetStack: true, animate: true),
+                NavigationService.PushPage(new CopyTimesheetViewModel(timesheet), animate: true),
                 Observable.Return(IsInEditMode));
 
             // Attachments are read from the offline cache first, then from the server.

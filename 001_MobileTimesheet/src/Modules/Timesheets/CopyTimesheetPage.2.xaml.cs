@@ -350,6 +350,9 @@ namespace MobileTimesheet.Modules.Timesheets
 
             object applicationValue = null;
             Application.Current?.Resources?.TryGetValue(key, out applicationValue);
+            // Sizes and fonts in App.xaml are OnPlatform values: the current platform's is used.
+            if (applicationValue is OnPlatform<string> text) return (string)text;
+            if (applicationValue is OnPlatform<double> size) return (double)size;
             return applicationValue;
         }
     }

@@ -344,12 +344,11 @@ namespace MobileTimesheet.Modules.Timesheets
                         // A draft opens the editable add screen instead of this read-only detail.
                         if (x.Status == TimesheetStatus.Draft)
                         {
-                            // With resetStack true, the next timesheet is shown in place of
-                            // the current stack instead of being pushed on top of it.
-                            return NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), resetStack: true, animate: true);
+                            // The next timesheet is pushed on top; back returns to the root.
+                            return NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), animate: true);
                         }
                     
-                        return NavigationService.PushPage(new DetailTimesheetViewModel(x), resetStack: true, animate: true);
+                        return NavigationService.PushPage(new DetailTimesheetViewModel(x), animate: true);
                     })
                     .Subscribe();
 
@@ -383,16 +382,16 @@ namespace MobileTimesheet.Modules.Timesheets
 
                         if (x.Status == TimesheetStatus.Draft)
                         {
-                            return NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), resetStack: true, animate: true);
+                            return NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, x), animate: true);
                         }
 
-                        return NavigationService.PushPage(new DetailTimesheetViewModel(x), resetStack: true, animate: true);
+                        return NavigationService.PushPage(new DetailTimesheetViewModel(x), animate: true);
                     })
                     .Subscribe();
 
                 // The copy screen gets this same timesheet instance.
                 CopyTimesheet = ReactiveCommand.CreateFromObservable(() => 
-                    NavigationService.PushPage(new CopyTimesheetViewModel(timesheet), resetStack: true, animate: true)
+                    NavigationService.PushPage(new CopyTimesheetViewModel(timesheet), animate: true)
                 );
 
                 // IsBusy is cleared only when the whole constructor succeeds.
