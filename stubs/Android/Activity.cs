@@ -10,8 +10,25 @@ namespace Android.App
         {
         }
 
+        /// <summary>What Android does when it launches the activity.</summary>
+        public void PerformCreate(Android.OS.Bundle savedInstanceState) => OnCreate(savedInstanceState);
+
         /// <summary>Ends this activity and those below it: the app closes.</summary>
         public void FinishAffinity() => IsFinished = true;
+    }
+}
+
+namespace Android.App
+{
+    public class Application : Android.Content.Context
+    {
+    }
+
+    [System.AttributeUsage(System.AttributeTargets.Class)]
+    public sealed class ActivityAttribute : System.Attribute
+    {
+        public string Label { get; set; }
+        public bool MainLauncher { get; set; }
     }
 }
 

@@ -19,13 +19,6 @@ using Splat;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 
-namespace Android.Content
-{
-    public class Context
-    {
-    }
-}
-
 namespace Android.OS
 {
     public class Bundle
@@ -66,6 +59,7 @@ namespace Xamarin.Forms
         public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
         {
             MainLoop.EnsureStarted();
+            HeadlessPlatform.Activity = activity;
             Device.PlatformServices = new HeadlessPlatformServices();
             Device.Info = new HeadlessDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -96,6 +90,9 @@ namespace Xamarin.Forms.Platform.Android
     public static class HeadlessPlatform
     {
         private static List<Page> _shown = new List<Page>();
+
+        /// <summary>The activity the app runs in.</summary>
+        public static global::Android.Content.Context Activity { get; internal set; }
 
         /// <summary>The pages now on screen, outermost first.</summary>
         public static IReadOnlyList<Page> Shown => _shown;

@@ -49,6 +49,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public static void Post(Action action)
         {
+            EnsureStarted();
             Interlocked.Increment(ref _pending);
             Interlocked.Exchange(ref _lastActivity, Clock.ElapsedMilliseconds);
             Queue.Add(action);

@@ -26,16 +26,16 @@ namespace MobileTimesheet.Tests
 
         protected App App { get; private set; }
 
-        /// <summary>A launch of the app, as the Android head makes it.</summary>
+        /// <summary>A launch of the app: Android creates the main activity on the main thread.</summary>
         protected void Start()
         {
-            var activity = new FormsAppCompatActivity();
-            Forms.Init(activity, null);
-            Xamarin.Essentials.Platform.Init(activity, null);
-            App = MainLoop.Invoke(() => new App());
-            activity.LoadApplication(App);
+            Activity = new MobileTimesheet.Droid.MainActivity();
+            MainLoop.Invoke(() => Activity.PerformCreate(null));
+            App = (App)On(() => Application.Current);
             Idle();
         }
+
+        protected MobileTimesheet.Droid.MainActivity Activity { get; private set; }
 
         protected static void Idle() => MainLoop.WaitForIdle();
 

@@ -3,6 +3,7 @@ using MobileTimesheet.Interfaces;
 using Java.IO;
 using Application = Android.App.Application;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileTimesheet.Droid.Implementation.ApplicationMethod))]
 namespace MobileTimesheet.Droid.Implementation
 {
     public class ApplicationMethod : IApplicationMethod

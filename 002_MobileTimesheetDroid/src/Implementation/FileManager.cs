@@ -2,6 +2,7 @@ using MobileTimesheet.Interfaces;
 using Java.IO;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileTimesheet.Droid.Implementation.FileManager))]
 namespace MobileTimesheet.Droid.Implementation
 {
     public class FileManager : IFileManager

@@ -12,6 +12,7 @@ using Xamarin.Forms.Platform.Android;
 /// <summary>
 ///  Custom editor renderer .
 /// </summary>
+[assembly: ExportRenderer(typeof(ExtEditor), typeof(MobileTimesheet.Droid.Renderers.ExtEditorRenderer))]
 namespace MobileTimesheet.Droid.Renderers
 {
     /// <summary>

@@ -14,6 +14,7 @@ using EntryExtender = MobileTimesheet.Controls.ExtEntry;
 /// <summary>
 ///  Custom entry renderer .
 /// </summary>
+[assembly: ExportRenderer(typeof(EntryExtender), typeof(MobileTimesheet.Droid.Renderers.ExtEntryRenderer))]
 namespace MobileTimesheet.Droid.Renderers
 {
     /// <summary>

@@ -10,6 +10,7 @@ using Xamarin.Forms.Platform.Android;
 /// <summary>
 ///  Custom button renderer.
 /// </summary>
+[assembly: ExportRenderer(typeof(GradientButton), typeof(MobileTimesheet.Droid.Renderers.GradientButtonRenderer))]
 namespace MobileTimesheet.Droid.Renderers
 {
     /// <summary>
