@@ -8,7 +8,10 @@ using System.Text;
 using System.Threading.Tasks;
 using MobileTimesheet.Commons;
 using MobileTimesheet.Models;
+using MobileTimesheet.Models.Enums;
 using MobileTimesheet.Models.Exceptions;
+using AutoMapper;
+using MobileTimesheet.MapperProfiles;
 using MobileTimesheet.Services;
 using MobileTimesheet.Services.Calendar;
 using MobileTimesheet.Services.Employee.Authentication;
@@ -123,6 +126,26 @@ namespace MobileTimesheet.Tests
             var overlap = await Assert.ThrowsAsync<SubmitTimesheetException>(async () => await service.SubmitTimesheet(Day(date, 16, 20)));
             Assert.StartsWith("Exists overlapped", overlap.Message);
             Assert.Equal(new[] { date }, overlap.ErrorDates);
+        }
+
+        [Fact]
+        public async Task AllTimesheetsMergeTheServersDaysWithLocalDrafts()
+        {
+            await SignIn();
+            Locator.CurrentMutable.RegisterConstant(new MapperConfiguration(cfg => cfg.AddProfile<TimesheetProfile>()).CreateMapper(), typeof(IMapper));
+            var service = new LocalTimesheetService();
+            var submitted = Day(DateTime.Today.AddDays(-3), 8, 17);
+            submitted.IsOvertime = true;
+            submitted.Overtimes.Add(new Timesheet.TimeSheet_Overtime { OvertimeTypeCode = "OT1", ActualOvertimeHoursFrom = TimeSpan.FromHours(17), ActualOvertimeHoursTo = new TimeSpan(19, 30, 0), TotalActualOvertimeHours = "2.30" });
+            await service.SubmitTimesheet(submitted);
+            await service.AddTimesheet(Day(DateTime.Today.AddDays(-2), 8, 17));
+
+            var all = (await service.RefreshTimesheets()).ToList();
+
+            Assert.Equal(new[] { TimesheetStatus.Submitted, TimesheetStatus.Draft }, all.Select(x => x.Status));
+            var server = all[0];
+            Assert.Equal(("OFFSHORE PLATFORM A", "8.00 AM TO 5.00 PM", "1 - OFFSHORE WORK"), (server.ProjectName, server.Shift.Description, server.Activity.Description));
+            Assert.Equal((TimeSpan.FromHours(17), "2.30", "1.5 OT [ 1700 - 2200 ]"), (server.WorkedHoursTo, server.Overtimes.Single().TotalActualOvertimeHours, server.OvertimeTypeName));
         }
 
         [Fact]

@@ -16,8 +16,8 @@ namespace MobileTimesheet.Tests
         {
             Id = Guid.NewGuid(),
             TimesheetDate = date,
-            ProjectCode = "P1",
-            Location = new Location { Code = "L1" },
+            ProjectCode = "P100",
+            Location = new Location { Code = "SPT" },
             Activity = new Activity { Code = "A1" },
             Shift = new Shift { Code = "DAY" },
             WorkedHoursFrom = TimeSpan.FromHours(from),
@@ -47,7 +47,7 @@ namespace MobileTimesheet.Tests
             Assert.Equal(("2200", "0600+", 480L), (request.TimesheetDailies[0].StartTime, request.TimesheetDailies[0].EndTime, request.TimesheetDailies[0].Minutes));
             Assert.Equal(("0600", "0830", 150L), (request.TimesheetDailies[1].StartTime, request.TimesheetDailies[1].EndTime, request.TimesheetDailies[1].Minutes));
             Assert.Equal("0100+", request.TimesheetDailies[2].EndTime);
-            Assert.Equal(("E1", "L1", "DAY"), (request.EmployeeNumber, request.Location, request.Shiftcode));
+            Assert.Equal(("E1", "SPT", "DAY"), (request.EmployeeNumber, request.Location, request.Shiftcode));
         }
 
         [Fact]

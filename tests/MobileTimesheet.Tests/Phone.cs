@@ -77,9 +77,18 @@ namespace MobileTimesheet.Tests
 
         protected static TViewModel ViewModel<TViewModel>() => On(() => (TViewModel)Current.BindingContext);
 
-        protected static void Tap(string name) => Do(() => ((IButtonController)Current.FindByName<Button>(name)).SendClicked());
+        /// <summary>Taps, as a person does on the device console.</summary>
+        protected static void Tap(string name)
+        {
+            DeviceConsole.Execute("tap " + name);
+            Idle();
+        }
 
-        protected static void Pick(string name, int index) => Do(() => Current.FindByName<Picker>(name).SelectedIndex = index);
+        protected static void Pick(string name, int index)
+        {
+            DeviceConsole.Execute($"pick {name} {index}");
+            Idle();
+        }
 
         /// <summary>Runs a view model command as a tap would; its errors go where the app sends them.</summary>
         protected static void Run<TParam, TResult>(ReactiveUI.ReactiveCommand<TParam, TResult> command, TParam parameter = default) =>

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
+using MobileTimesheet.Models.Enums;
 using System.Reactive;
 using MobileTimesheet.Modules.Calendars;
 using MobileTimesheet.Modules.Timesheets;
@@ -48,6 +50,26 @@ namespace MobileTimesheet.Tests
             Do(() => home.SelectedDate = DateTime.Today);
             var day = Assert.Single(home.Timesheets);
             Assert.Equal(("OFFSHORE PLATFORM A", "8.00 AM TO 5.00 PM"), (day.Project, day.ShiftLabel));
+        }
+
+        [Fact]
+        public void AttachmentsArePickedAndGoUpWithTheSubmittedDay()
+        {
+            var add = OpenAddPage();
+            FillForm();
+            var photo = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "receipt.jpg");
+            System.IO.File.WriteAllBytes(photo, new byte[] { 7, 7, 7 });
+            Tap("TitleView.MenuButton");
+            Answer(photo);
+            Assert.Equal("receipt.jpg", Assert.Single(add.Attachments).FileName);
+
+            Tap("SubmitButton");
+            UntilShown<CalendarPage>();
+            Settled();
+            var day = Timesheets.RefreshTimesheets().Wait().Single();
+            Assert.Equal(TimesheetStatus.Submitted, day.Status);
+            var sent = Assert.Single(Timesheets.GetOnlineAttachments(day.DocumentReference, "TMESHT").Wait());
+            Assert.Equal(Convert.ToBase64String(new byte[] { 7, 7, 7 }), sent.FileString);
         }
 
         [Fact]
