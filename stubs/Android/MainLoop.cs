@@ -18,9 +18,6 @@ namespace Xamarin.Forms.Platform.Android
         private static int _requests;
         private static long _lastActivity;
 
-        /// <summary>Work after which an unhandled exception ended, as Android would report it.</summary>
-        public static List<Exception> Errors { get; } = new List<Exception>();
-
         public static event Action AfterWork;
 
         public static bool IsMainThread => Thread.CurrentThread == _thread;
@@ -113,7 +110,7 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 catch (Exception ex)
                 {
-                    lock (Errors) Errors.Add(ex);
+                    // Reported as Android would; the loop goes on so the console stays usable.
                     Console.Error.WriteLine("Unhandled exception on the main thread: " + ex);
                 }
                 finally

@@ -506,14 +506,20 @@ namespace MobileTimesheet.Modules.Timesheets
             if (IsInEditMode)
             {
                 await _timesheetService.EditTimesheet(draft);
-                await _timesheetService.RemoveOfflineAttachments(attachmentKey);
             }
             else
             {
                 await _timesheetService.AddTimesheet(draft);
             }
 
-            attachmentKey = AttachmentKey(draft);
+            // A draft whose project or date changed keeps its attachments under the new key only.
+            var savedKey = AttachmentKey(draft);
+            if (attachmentKey != null && attachmentKey != savedKey)
+            {
+                await _timesheetService.RemoveOfflineAttachments(attachmentKey);
+            }
+
+            attachmentKey = savedKey;
             await _timesheetService.RemoveOfflineAttachments(attachmentKey);
             await _timesheetService.AddOfflineAttachments(attachmentKey, Attachments);
             return draft;
