@@ -97,6 +97,7 @@ namespace MobileTimesheet.Tests
         /// <summary>Shows a tab of the main page: 0 home, 1 my timesheets, 2 profile.</summary>
         protected void Tab(int index)
         {
+            Watch();
             Do(() =>
             {
                 var main = (TabbedPage)((NavigationPage)App.MainPage).CurrentPage;
@@ -105,10 +106,31 @@ namespace MobileTimesheet.Tests
             Reloaded();
         }
 
-        /// <summary>My Timesheets refreshes as it appears and reloads its lists a second later.</summary>
-        protected static void Reloaded()
+        private MobileTimesheet.Modules.Timesheets.MyTimesheetsViewModel watched;
+        private DateTime refreshedAt = DateTime.MaxValue;
+        private readonly System.Collections.Generic.HashSet<string> unloaded = new System.Collections.Generic.HashSet<string>();
+
+        /// <summary>Notes when My Timesheets' refresh returns and which of its four lists were reloaded after it.</summary>
+        private void Watch()
         {
-            Thread.Sleep(1200);
+            var mine = On(() => ((App.MainPage as NavigationPage)?.RootPage as MobileTimesheet.Modules.MainPage)?.ViewModel?.MyTimesheetsViewModel);
+            if (mine == null || mine == watched) return;
+            watched = mine;
+            var lists = new[] { "DraftTimesheets", "ConfirmedTimesheets", "ApprovedTimesheets", "CancelledTimesheets" };
+            mine.RefreshTimesheets.Subscribe(_ => { refreshedAt = DateTime.Now; unloaded.UnionWith(lists); });
+            mine.PropertyChanged += (_, e) =>
+            {
+                // The reload follows the last refresh result by a second at least; earlier loads are the page's own.
+                if (DateTime.Now - refreshedAt > TimeSpan.FromSeconds(0.9)) unloaded.Remove(e.PropertyName);
+            };
+        }
+
+        /// <summary>My Timesheets refreshes as it appears and reloads its lists a second later.</summary>
+        protected void Reloaded()
+        {
+            Watch();
+            Thread.Sleep(100);
+            for (var i = 0; i < 400 && (watched.RefreshTimesheets.IsExecuting.FirstAsync().Wait() || On(() => unloaded.Count > 0)); i++) Thread.Sleep(50);
             Idle();
         }
 
