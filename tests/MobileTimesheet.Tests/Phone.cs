@@ -63,9 +63,12 @@ namespace MobileTimesheet.Tests
         protected static T Find<T>(string name) where T : Element => On(() => Current.FindByName<T>(name));
 
         /// <summary>Waits for what the app does over the network, then for the main loop.</summary>
-        protected static void Until(Func<bool> condition)
+        protected static void Until(Func<bool> condition) => While(() => !On(condition) && DeviceDialogs.Current == null);
+
+        /// <summary>Waits up to 20 s while the app is busy, then for the main loop.</summary>
+        private static void While(Func<bool> busy)
         {
-            for (var i = 0; i < 400 && !On(condition) && DeviceDialogs.Current == null; i++) Thread.Sleep(50);
+            for (var i = 0; i < 400 && busy(); i++) Thread.Sleep(50);
             Idle();
         }
 
@@ -130,8 +133,7 @@ namespace MobileTimesheet.Tests
         {
             Watch();
             Thread.Sleep(100);
-            for (var i = 0; i < 400 && (watched.RefreshTimesheets.IsExecuting.FirstAsync().Wait() || On(() => unloaded.Count > 0)); i++) Thread.Sleep(50);
-            Idle();
+            While(() => watched.RefreshTimesheets.IsExecuting.FirstAsync().Wait() || On(() => unloaded.Count > 0));
         }
 
         protected static MobileTimesheet.Services.Timesheet.ITimesheetService Timesheets =>
@@ -176,8 +178,7 @@ namespace MobileTimesheet.Tests
         protected void Settled()
         {
             var home = On(() => ((App.MainPage as NavigationPage)?.RootPage as MobileTimesheet.Modules.MainPage)?.ViewModel?.CalendarViewModel);
-            for (var i = 0; i < 400 && home != null && home.ChangeMonth.IsExecuting.FirstAsync().Wait(); i++) Thread.Sleep(50);
-            Idle();
+            While(() => home != null && home.ChangeMonth.IsExecuting.FirstAsync().Wait());
         }
     }
 }
