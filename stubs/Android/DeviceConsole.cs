@@ -73,7 +73,9 @@ namespace Xamarin.Forms.Platform.Android
 
                 if (parts[0] == "back")
                 {
-                    if (!Application.Current.MainPage.SendBackButtonPressed()) throw new InvalidOperationException("nothing to go back to");
+                    // As on Android, the top modal page (a popup too) hears the back button first.
+                    var root = Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() ?? Application.Current.MainPage;
+                    if (!root.SendBackButtonPressed()) throw new InvalidOperationException("nothing to go back to");
                     return;
                 }
 
@@ -91,11 +93,7 @@ namespace Xamarin.Forms.Platform.Android
                         break;
                     case "time": ((TimePicker)target).Time = TimeSpan.ParseExact(Arg(2), @"hh\:mm", CultureInfo.InvariantCulture); break;
                     case "select": ((SelectableItemsView)target).SelectedItem = Items(target)[int.Parse(Arg(2))]; break;
-                    case "refresh":
-                        var refresh = (RefreshView)target;
-                        refresh.IsRefreshing = true;
-                        refresh.Command?.Execute(refresh.CommandParameter);
-                        break;
+                    case "refresh": ((RefreshView)target).IsRefreshing = true; break;
                     case "month":
                         if (Arg(2) == "+1") ((SfCalendar)target).Forward(); else ((SfCalendar)target).Backward();
                         break;
@@ -119,7 +117,11 @@ namespace Xamarin.Forms.Platform.Android
                     view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
                     break;
                 default:
-                    throw new InvalidOperationException("it can't be tapped");
+                    // A row with one button (a list row's delete, say) taps that button.
+                    var buttons = (target as Element)?.Descendants().Where(e => e is IButtonController && !IsHidden(e)).ToList();
+                    if (buttons?.Count != 1) throw new InvalidOperationException("it can't be tapped");
+                    Tap(buttons[0]);
+                    break;
             }
         }
 
@@ -127,8 +129,9 @@ namespace Xamarin.Forms.Platform.Android
             (target.GetType().GetProperty(property) ?? throw new InvalidOperationException($"it has no {property}")).SetValue(target, value);
 
         /// <summary>
-        /// An element of the shown page by its field name; a dotted name goes into it, and a
-        /// number after a list's name is one of its items.
+        /// An element of the shown page by its field name, else by its StyleId or, for a button,
+        /// its text; a dotted name goes into it, and a number after a list's name is one of its
+        /// rows (a layout's child view) or items.
         /// </summary>
         private static object Find(string name)
         {
@@ -136,8 +139,10 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var part in name.Split('.'))
             {
                 current = int.TryParse(part, out var index)
-                    ? Items(current)[index]
-                    : Fields(current).FirstOrDefault(f => f.Name == part).Value ?? throw new ArgumentException($"no {part} here");
+                    ? (current is Layout<View> layout ? layout.Children[index] : Items(current)[index])
+                    : Fields(current).FirstOrDefault(f => f.Name == part).Value
+                      ?? (current as Element)?.Descendants().FirstOrDefault(e => e.StyleId == part || (e as Button)?.Text == part)
+                      ?? throw new ArgumentException($"no {part} here");
             }
 
             return current;
@@ -162,6 +167,25 @@ namespace Xamarin.Forms.Platform.Android
             return source?.Cast<object>().ToList() ?? new List<object>();
         }
 
+        /// <summary>A list's lines: what each row of a layout shows, else each item's text values.</summary>
+        private static IEnumerable<string> Rows(object list) =>
+            list is Layout<View> layout && BindableLayout.GetItemsSource(layout) != null
+                ? layout.Children.Select(row => string.Join(" | ", Texts(row, new object[0])))
+                : Items(list).Cast<object>().Select(Summary);
+
+        /// <summary>
+        /// The text a person reads in the element, in order: hidden parts, the named elements' own
+        /// lines and the rows of named lists are left out.
+        /// </summary>
+        private static IEnumerable<string> Texts(Element element, ICollection<object> named)
+        {
+            if (element is VisualElement visual && !visual.IsVisible) return Enumerable.Empty<string>();
+            var own = named.Contains(element) ? null : Describe(element);
+            var inner = named.Contains(element) && Rows(element).Any() ? Enumerable.Empty<string>()
+                : ((IElementController)element).LogicalChildren.SelectMany(child => Texts(child, named));
+            return string.IsNullOrEmpty(own) ? inner : new[] { own }.Concat(inner);
+        }
+
         /// <summary>The shown page as text: its type, any open dialog, then each named element.</summary>
         public static string Screen() => MainLoop.Invoke(() =>
         {
@@ -179,12 +203,14 @@ namespace Xamarin.Forms.Platform.Android
                 var element = value as VisualElement;
                 var state = element == null ? "" : (IsHidden(element) ? " [hidden]" : "") + (element.IsEnabled ? "" : " [disabled]");
                 text.AppendLine($"{name} ({value.GetType().Name}){state}: {Describe(value)}{Native(element)}");
-                foreach (var (item, i) in Items(value).Cast<object>().Select((item, i) => (item, i)))
+                foreach (var (row, i) in Rows(value).Select((row, i) => (row, i)))
                 {
-                    text.AppendLine($"  [{i}] {Summary(item)}");
+                    text.AppendLine($"  [{i}] {row}");
                 }
             }
 
+            var shown = Texts(page, Fields(page).Select(f => f.Value).ToList()).ToList();
+            if (shown.Any()) text.AppendLine("text: " + string.Join(" | ", shown));
             return text.ToString();
         });
 
@@ -206,6 +232,7 @@ namespace Xamarin.Forms.Platform.Android
                 case Entry entry: return entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text;
                 case Editor editor: return editor.Text;
                 case Button button: return button.Text;
+                case ImageButton image: return (image.Source as FileImageSource)?.File;
                 case Switch toggle: return toggle.IsToggled ? "on" : "off";
                 case CheckBox check: return check.IsChecked ? "checked" : "unchecked";
                 case Picker picker: return (picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "(none)") +

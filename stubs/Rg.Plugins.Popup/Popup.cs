@@ -16,5 +16,8 @@ namespace Rg.Plugins.Popup.Extensions
     {
         public static Task PushPopupAsync(this INavigation navigation, PopupPage page, bool animate = true) =>
             navigation.PushModalAsync(page, animate);
+
+        public static Task PopPopupAsync(this INavigation navigation, bool animate = true) =>
+            navigation.PopModalAsync(animate);
     }
 }

@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using Acr.UserDialogs;
+using MobileTimesheet.Controls;
 using System.Reactive.Linq;
 using MobileTimesheet.Modules;
 using MobileTimesheet.Modules.Calendars;
@@ -7,6 +10,7 @@ using MobileTimesheet.Modules.Timesheets;
 using MobileTimesheet.Services.Employee.Authentication;
 using Splat;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace MobileTimesheet.Tests
@@ -58,6 +62,25 @@ namespace MobileTimesheet.Tests
         }
 
         [Fact]
+        public void AnEndedSessionGoesBackToLoginAndSignsInAgain()
+        {
+            SignIn();
+            // The server no longer knows the session's token: the next launch's first call is refused.
+            Xamarin.Essentials.Preferences.Set("ACCESS_TOKEN_KEY", "expired");
+            Start();
+            Assert.Contains("401", Answer("ok"));
+            UntilShown<LoginPage>();
+
+            Do(() =>
+            {
+                Find<Entry>("EmployeeNumberEntry").Text = "E1001";
+                Find<Entry>("PasswordEntry").Text = "password1";
+            });
+            Tap("LoginButton");
+            UntilShown<CalendarPage>();
+        }
+
+        [Fact]
         public void OfflineLoginFollowsAnOnlineOne()
         {
             SignIn();
@@ -78,6 +101,43 @@ namespace MobileTimesheet.Tests
             Do(() => ((IButtonController)Find<Button>("LoginButton")).SendClicked());
             Assert.IsType<CalendarPage>(Current);
             Assert.Equal("Aisyah Rahman", Find<Label>("EmployeeNameLabel").Text);
+        }
+    }
+
+    public class HomeTests : AppTest
+    {
+        [Fact]
+        public void TheLegendShowsTheStatusesAndClosesByButtonOrBack()
+        {
+            SignIn();
+            Tap("InfoButton");
+            Assert.IsType<LegendPopupPage>(Current);
+            Assert.Contains("text: Legend | Draft | Submitted / pending approval | Approved | Rejected | Cancelled | Close", DeviceConsole.Screen());
+            Tap("Close");
+            Assert.IsType<CalendarPage>(Current);
+
+            Tap("InfoButton");
+            DeviceConsole.Execute("back");
+            Idle();
+            Assert.IsType<CalendarPage>(Current);
+        }
+
+        [Fact]
+        public void AFailedRefreshShowsOneErrorAndKeepsTheDrafts()
+        {
+            SignIn();
+            Draft(DateTime.Today);
+            DeviceConsole.Execute("network off");
+            DeviceConsole.Execute("refresh CalendarRefreshView");
+            Assert.Equal("Please check your internet connection.", Answer("ok"));
+            Assert.Null(DeviceDialogs.Current);
+
+            // The tenant's server is down: its error shows and the cached drafts stay.
+            DeviceConsole.Execute("network on");
+            Xamarin.Essentials.SecureStorage.SetAsync("URI_KEY", "http://127.0.0.1:1").Wait();
+            DeviceConsole.Execute("refresh CalendarRefreshView");
+            Assert.Contains("refused", Answer("ok"));
+            Assert.Single(Timesheets.GetMyDraftTimesheets().Wait());
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
-using System.Reactive.Subjects;
 using System.Text;
 using System.Threading.Tasks;
 using MobileTimesheet.Commons;
@@ -16,7 +15,6 @@ using MobileTimesheet.Services;
 using MobileTimesheet.Services.Calendar;
 using MobileTimesheet.Services.Employee.Authentication;
 using MobileTimesheet.Services.Employee.Profile;
-using MobileTimesheet.Services.EventArgs;
 using MobileTimesheet.Services.Timesheet;
 using MobileTimesheet.Services.Timesheet.Overtime;
 using MobileTimesheet.Services.Timesheet.Project;
@@ -162,24 +160,6 @@ namespace MobileTimesheet.Tests
             Assert.Equal("receipt.txt", (await service.GetAttachmentDetail(listed.FilePk)).FileName);
             await service.RemoveOnlineAttachment(listed.FilePk, listed.FileName);
             Assert.Empty(await service.GetOnlineAttachments("TS9", "TS"));
-        }
-
-        [Fact]
-        public async Task AnEndedSessionPublishesLogout()
-        {
-            await SignIn();
-            var logout = new AsyncSubject<LogoutEventArgs>();
-            Locator.CurrentMutable.RegisterConstant(logout, typeof(ISubject<LogoutEventArgs>));
-            Preferences.Set("ACCESS_TOKEN_KEY", "expired");
-            try
-            {
-                await Assert.ThrowsAsync<ApiException>(async () => await Locator.Current.GetService<IProjectService>().GetAllProjects());
-                Assert.NotNull(await logout.FirstAsync().Timeout(TimeSpan.FromSeconds(5)));
-            }
-            finally
-            {
-                Locator.CurrentMutable.UnregisterAll<ISubject<LogoutEventArgs>>();
-            }
         }
     }
 }

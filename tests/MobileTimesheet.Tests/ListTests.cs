@@ -139,6 +139,7 @@ namespace MobileTimesheet.Tests
         {
             SubmittedDays();
             Assert.Equal(DateTime.Today.AddDays(-2).ToString("dd MMMM yyyy", System.Globalization.CultureInfo.InvariantCulture), Find<Label>("DateLabel").Text);
+            Assert.Equal("Farid Hassan", Find<Label>("Approver1Label").Text);
 
             Tap("CancelButton");
             Assert.Equal("Cancel Remark?", Answer(" "));

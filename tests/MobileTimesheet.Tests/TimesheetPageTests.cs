@@ -6,6 +6,7 @@ using System.Reactive;
 using MobileTimesheet.Modules.Calendars;
 using MobileTimesheet.Modules.Timesheets;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace MobileTimesheet.Tests
@@ -44,32 +45,56 @@ namespace MobileTimesheet.Tests
             UntilShown<CalendarPage>();
             Settled();
 
+            // The chosen day's list shows again on return.
             var home = ViewModel<CalendarViewModel>();
             Assert.Contains(home.CalendarEvents, e => e.StartTime == DateTime.Today);
-            Do(() => home.SelectedDate = null);
-            Do(() => home.SelectedDate = DateTime.Today);
             var day = Assert.Single(home.Timesheets);
             Assert.Equal(("OFFSHORE PLATFORM A", "8.00 AM TO 5.00 PM"), (day.Project, day.ShiftLabel));
         }
 
         [Fact]
-        public void AttachmentsArePickedAndGoUpWithTheSubmittedDay()
+        public void AttachmentsArePickedDeletedAndGoUpWithTheDaySubmittedFromEdit()
         {
             var add = OpenAddPage();
             FillForm();
-            var photo = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "receipt.jpg");
-            System.IO.File.WriteAllBytes(photo, new byte[] { 7, 7, 7 });
-            Tap("TitleView.MenuButton");
-            Answer(photo);
-            Assert.Equal("receipt.jpg", Assert.Single(add.Attachments).FileName);
+            foreach (var name in new[] { "receipt.jpg", "extra.jpg" })
+            {
+                var photo = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, name);
+                System.IO.File.WriteAllBytes(photo, new byte[] { 7, 7, 7 });
+                Tap("TitleView.MenuButton");
+                Answer(photo);
+            }
 
+            // A row's trash button deletes after the confirm.
+            Tap("StacklayoutAttachments.1");
+            Answer("no");
+            Assert.Equal(2, add.Attachments.Count);
+            Tap("StacklayoutAttachments.1");
+            Answer("yes");
+            Assert.Equal("receipt.jpg", Assert.Single(add.Attachments).FileName);
+            Tap("SaveButton");
+            UntilShown<CalendarPage>();
+            Settled();
+
+            DeviceConsole.Execute("select TimesheetsCollectionView 0");
+            UntilShown<AddTimesheetPage>();
+            Until(() => ViewModel<AddTimesheetViewModel>().Attachments.Count == 1);
             Tap("SubmitButton");
             UntilShown<CalendarPage>();
             Settled();
             var day = Timesheets.RefreshTimesheets().Wait().Single();
-            Assert.Equal(TimesheetStatus.Submitted, day.Status);
+            // The day goes up as it was saved, at midnight.
+            Assert.Equal((TimesheetStatus.Submitted, DateTime.Today), (day.Status, day.TimesheetDate));
             var sent = Assert.Single(Timesheets.GetOnlineAttachments(day.DocumentReference, "TMESHT").Wait());
             Assert.Equal(Convert.ToBase64String(new byte[] { 7, 7, 7 }), sent.FileString);
+
+            // Its detail page shows the attachment and deletes it on the server.
+            DeviceConsole.Execute("select TimesheetsCollectionView 0");
+            UntilShown<DetailTimesheetPage>();
+            Until(() => ViewModel<DetailTimesheetViewModel>().Attachments.Count == 1);
+            Tap("AttachmentsLayout.0");
+            Answer("yes");
+            Assert.Empty(Timesheets.GetOnlineAttachments(day.DocumentReference, "TMESHT").Wait());
         }
 
         [Fact]
@@ -129,17 +154,21 @@ namespace MobileTimesheet.Tests
             Overtime(18, 20, "again");
             Assert.Equal("OT Time overlapped with another OT record.", Answer("ok"));
 
-            // Editing hides the row buttons until saved or cancelled.
-            Do(() => add.EditOTCommand.Execute(add.OverTimes[0]));
+            // Editing hides the row buttons until saved or cancelled; the row shows the edit.
+            Tap("OverTimesLayout.0.EditOTButton");
             Assert.False(add.OverTimes[0].IsEditVisible);
             Do(() => add.CancelOTCommand.Execute(null));
             Assert.True(add.OverTimes[0].IsEditVisible);
-            Do(() => add.EditOTCommand.Execute(add.OverTimes[0]));
-            Overtime(17, 20, "pump repair");
-            Assert.Equal(("3.00", true), (add.OverTimes[0].TotalActualOvertimeHours, add.OverTimes[0].IsDeleteVisible));
+            Tap("OverTimesLayout.0.EditOTButton");
+            Overtime(17, 20, "pump fixed");
+            Assert.Contains("[0] Edit | Delete | OT Type | 1.5 OT [ 1700 - 2200 ] | Description | pump fixed | OT Time | 17:00 - 20:00 | OT Hours | 3.00", DeviceConsole.Screen());
 
             Overtime(20, 21, "report");
-            Do(() => add.DeleteOTCommand.Execute(add.OverTimes[1]));
+            Tap("OverTimesLayout.1.DeleteOTButton");
+            Assert.Single(add.OverTimes);
+            // A shift change answered "No" keeps the shift and its overtime type.
+            Pick("ShiftPicker", 1);
+            Answer("no");
             Tap("SaveButton");
             UntilShown<CalendarPage>();
             Settled();

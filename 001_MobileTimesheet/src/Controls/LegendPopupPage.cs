@@ -1,5 +1,6 @@
 using MobileTimesheet.Models;
 using MobileTimesheet.Models.Enums;
+using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 
@@ -28,7 +29,7 @@ namespace MobileTimesheet.Controls
             }
 
             var close = new Button { Text = "Close" };
-            close.Clicked += async (s, e) => await Navigation.PopModalAsync();
+            close.Clicked += async (s, e) => await Navigation.PopPopupAsync();
             legend.Children.Add(close);
             Content = legend;
         }

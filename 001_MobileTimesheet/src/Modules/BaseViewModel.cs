@@ -111,11 +111,12 @@ namespace MobileTimesheet.Modules
                 return;
             }
 
+            // Not kept in LogoutDisposable: the LoginViewModel made here disposes it, which would
+            // cancel this push before it runs.
             _authenticationService.Logout()
                                   .ObserveOn(RxApp.MainThreadScheduler)
                                   .SelectMany(x => NavigationService.PushPage(new LoginViewModel(), null, true))
-                                  .Subscribe()
-                                  .DisposeWith(LogoutDisposable);
+                                  .Subscribe();
         }
 
         public virtual IObservable<Unit> WhenNavigatedTo(INavigationParameter parameter)

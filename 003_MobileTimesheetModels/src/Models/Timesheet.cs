@@ -102,24 +102,30 @@ namespace MobileTimesheet.Models
         }
 
         /// <summary>
-        /// One overtime record of the day; its look in the list follows the edit state.
+        /// One overtime record of the day; its row in the list follows its values and the edit
+        /// state.
         /// </summary>
         public class TimeSheet_Overtime : INotifyPropertyChanged
         {
             private Xamarin.Forms.Color _backGroundColor = Xamarin.Forms.Color.White;
             private bool _isEditVisible = true;
             private bool _isDeleteVisible = true;
+            private string _overtimeTypeName;
+            private string _overtimeDescription;
+            private TimeSpan _actualOvertimeHoursFrom;
+            private TimeSpan _actualOvertimeHoursTo;
+            private string _totalActualOvertimeHours;
 
             public event PropertyChangedEventHandler PropertyChanged;
 
             public long? OvertimePk { get; set; }
             public string OvertimeTypeCode { get; set; }
-            public string OvertimeTypeName { get; set; }
-            public string OvertimeDescription { get; set; }
-            public TimeSpan ActualOvertimeHoursFrom { get; set; }
-            public TimeSpan ActualOvertimeHoursTo { get; set; }
+            public string OvertimeTypeName { get => _overtimeTypeName; set => Set(ref _overtimeTypeName, value); }
+            public string OvertimeDescription { get => _overtimeDescription; set => Set(ref _overtimeDescription, value); }
+            public TimeSpan ActualOvertimeHoursFrom { get => _actualOvertimeHoursFrom; set => Set(ref _actualOvertimeHoursFrom, value); }
+            public TimeSpan ActualOvertimeHoursTo { get => _actualOvertimeHoursTo; set => Set(ref _actualOvertimeHoursTo, value); }
             public bool IsAddOneDay { get; set; }
-            public string TotalActualOvertimeHours { get; set; }
+            public string TotalActualOvertimeHours { get => _totalActualOvertimeHours; set => Set(ref _totalActualOvertimeHours, value); }
 
             public Xamarin.Forms.Color BackGroundColor { get => _backGroundColor; set => Set(ref _backGroundColor, value); }
             public bool IsEditVisible { get => _isEditVisible; set => Set(ref _isEditVisible, value); }

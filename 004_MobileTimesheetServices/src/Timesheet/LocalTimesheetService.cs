@@ -310,11 +310,11 @@ namespace MobileTimesheet.Services.Timesheet
                     if (!string.IsNullOrWhiteSpace(timesheet.App1PostID))
                     {
                         // First approvers are matched with AppType 1 and second approvers with
-                        // AppType 2. An unmatched ID is left as it is.
+                        // AppType 2, and the approver's name is taken. An unmatched ID gets no name.
                         var supervisor = services.supervisors.FirstOrDefault(x => x.AppPostID == timesheet.App1PostID && x.AppType == 1);
                         if (supervisor != null)
                         {
-                            timesheet.App1PostID = supervisor.AppPostID;
+                            timesheet.App1Name = supervisor.Name;
                         }
                     }
 
@@ -324,7 +324,7 @@ namespace MobileTimesheet.Services.Timesheet
                         var supervisor = services.supervisors.FirstOrDefault(x => x.AppPostID == timesheet.App2PostID && x.AppType == 2);
                         if (supervisor != null)
                         {
-                            timesheet.App2PostID = supervisor.AppPostID;
+                            timesheet.App2Name = supervisor.Name;
                         }
                     }
                 }
@@ -444,7 +444,7 @@ namespace MobileTimesheet.Services.Timesheet
                           var supervisor = services.supervisors.FirstOrDefault(x => x.AppPostID == timesheet.App1PostID && x.AppType == 1);
                           if (supervisor != null)
                           {
-                              timesheet.App1PostID = supervisor.AppPostID;
+                              timesheet.App1Name = supervisor.Name;
                           }
                       }
 
@@ -454,7 +454,7 @@ namespace MobileTimesheet.Services.Timesheet
                           var supervisor = services.supervisors.FirstOrDefault(x => x.AppPostID == timesheet.App2PostID && x.AppType == 2);
                           if (supervisor != null)
                           {
-                              timesheet.App2PostID = supervisor.AppPostID;
+                              timesheet.App2Name = supervisor.Name;
                           }
                       }
                   }
@@ -463,11 +463,8 @@ namespace MobileTimesheet.Services.Timesheet
               }).Do(x =>
               {
                   // Clears the flag so that later reads use GetOrFetchObject and do not force a
-                  // refresh.
+                  // refresh. A failure reaches the caller, so the cached list is not replaced.
                   _isTimesheetsChanged = false;
-              }).Catch((Exception ex) =>
-              {
-                  return Observable.Return<IEnumerable<MobileTimesheet.Models.Timesheet>>(null);
               });
         }
 

@@ -101,8 +101,10 @@ namespace MobileTimesheet.Modules.Calendars
                 CalendarEvents = events;
             });
 
-            // Choosing a day lists its timesheets.
+            // Choosing a day lists its timesheets, and so does each month load while a day is
+            // chosen (the page empties the list when it leaves view).
             this.WhenAnyValue(x => x.SelectedDate)
+                .Merge(ChangeMonth.Select(_ => SelectedDate))
                 .Where(date => date.HasValue)
                 .SelectMany(date => _timesheetService.GetMyTimesheets(date.Value.Date)
                     .Catch((Exception ex) => Interactions.LoadingError.Handle(ex).Select(_ => (IEnumerable<Models.Timesheet>)null))

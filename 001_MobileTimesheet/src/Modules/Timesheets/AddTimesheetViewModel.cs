@@ -94,6 +94,7 @@ namespace MobileTimesheet.Modules.Timesheets
 
         private string prevSelectedApp1PostID { get; set; }
         private string prevSelectedApp2PostID { get; set; }
+        private string prevSelectedOvertimeTypeCode { get; set; }
 
         [Reactive]
         public Supervisor SelectedApprover1 { get; private set; }
@@ -265,6 +266,7 @@ namespace MobileTimesheet.Modules.Timesheets
             DeleteTimesheetInteraction = new Interaction<SubmitTimesheetException, bool>();
             prevSelectedApp1PostID = timesheet?.App1PostID;
             prevSelectedApp2PostID = timesheet?.App2PostID;
+            prevSelectedOvertimeTypeCode = timesheet?.OvertimeTypeCode;
             FillDataInEditMode(timesheet);
             IsOvertimeToggled = IsOvertime;
             attachmentKey = IsInEditMode ? AttachmentKey(timesheet) : null;
@@ -304,13 +306,15 @@ namespace MobileTimesheet.Modules.Timesheets
             this.WhenAnyValue(x => x.SelectedApprover1).Where(x => x != null).Subscribe(x => prevSelectedApp1PostID = x.AppPostID);
             this.WhenAnyValue(x => x.SelectedApprover2).Where(x => x != null).Subscribe(x => prevSelectedApp2PostID = x.AppPostID);
 
-            // The overtime types are those of the selected shift.
+            // The overtime types are those of the selected shift; the type chosen last is kept,
+            // as the picker clears the selection while its list is replaced.
             _getOvertimesFromShift = ReactiveCommand.CreateFromObservable((Shift shift) => _overtimeService.GetOvertimes(shift.Code));
             _getOvertimesFromShift.ObserveOn(RxApp.MainThreadScheduler).Subscribe(overtimes =>
             {
                 OvertimeTypes = overtimes.ToList();
-                SelectedOvertimeType = OvertimeTypes.FirstOrDefault(x => x.Code == (SelectedOvertimeType?.Code ?? timesheet?.OvertimeTypeCode));
+                SelectedOvertimeType = OvertimeTypes.FirstOrDefault(x => x.Code == prevSelectedOvertimeTypeCode);
             });
+            this.WhenAnyValue(x => x.SelectedOvertimeType).Where(x => x != null).Subscribe(x => prevSelectedOvertimeTypeCode = x.Code);
             GetOvertimeTypes = ReactiveCommand.CreateFromObservable(() => SelectedShift == null
                 ? Observable.Return<IList<Overtime>>(new List<Overtime>())
                 : _getOvertimesFromShift.Execute(SelectedShift));
@@ -395,9 +399,14 @@ namespace MobileTimesheet.Modules.Timesheets
             {
                 Interactions.LoadingStarted.Handle(Unit.Default).Subscribe();
                 var draft = await SaveDraft(timesheet);
-                var docRef = await _timesheetService.SubmitTimesheet(draft);
+                // The day goes up as it was saved (dated at midnight), as the submit list sends it.
+                var saved = (await _timesheetService.GetMyTimesheets(draft.TimesheetDate.Date)).First(x => x.Id == draft.Id);
+                var docRef = await _timesheetService.SubmitTimesheet(saved);
                 var parts = Attachments.Select(x => new Refit.StreamPart(new System.IO.MemoryStream(x.FileBytes ?? new byte[0]), x.FileName)).ToList();
                 await _timesheetService.SubmitAttachment(parts, docRef, "TMESHT");
+                // The uploaded files' offline copies have no server key to delete them by; the
+                // detail page caches the server's copies instead.
+                await _timesheetService.RemoveOfflineAttachments(attachmentKey);
                 await _timesheetService.ChangeStatusTimesheet(draft.Id, TimesheetStatus.Submitted);
                 Interactions.LoadingFinished.Handle(Unit.Default).Subscribe();
             });

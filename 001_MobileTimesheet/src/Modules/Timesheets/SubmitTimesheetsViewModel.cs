@@ -125,6 +125,9 @@ namespace MobileTimesheet.Modules.Timesheets
                                 }
                                 // This is called even when parts is empty.
                                 await _timesheetService.SubmitAttachment(parts, timesheetId, "TMESHT");
+                                // The offline copies have no server key to delete them by; the
+                                // detail page caches the server's copies instead.
+                                await _timesheetService.RemoveOfflineAttachments(FolderId);
                             }
                             catch (Exception ex)
                             {
