@@ -181,12 +181,12 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (element is VisualElement visual && !visual.IsVisible) return Enumerable.Empty<string>();
             var own = named.Contains(element) ? null : Describe(element);
-            var inner = named.Contains(element) && Rows(element).Any() ? Enumerable.Empty<string>()
+            var inner = named.Contains(element) && BindableLayout.GetItemsSource(element) != null ? Enumerable.Empty<string>()
                 : ((IElementController)element).LogicalChildren.SelectMany(child => Texts(child, named));
             return string.IsNullOrEmpty(own) ? inner : new[] { own }.Concat(inner);
         }
 
-        /// <summary>The shown page as text: its type, any open dialog, then each named element.</summary>
+        /// <summary>The shown page as text: its type, any open dialog, each named element, then its other text.</summary>
         public static string Screen() => MainLoop.Invoke(() =>
         {
             var text = new StringBuilder();

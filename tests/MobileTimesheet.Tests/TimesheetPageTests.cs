@@ -63,6 +63,7 @@ namespace MobileTimesheet.Tests
                 System.IO.File.WriteAllBytes(photo, new byte[] { 7, 7, 7 });
                 Tap("TitleView.MenuButton");
                 Answer(photo);
+                Until(() => add.Attachments.Any(a => a.FileName == name));
             }
 
             // A row's trash button deletes after the confirm.
