@@ -83,7 +83,13 @@ namespace MobileTimesheet.Tests
         /// <summary>Taps, as a person does on the device console.</summary>
         protected static void Tap(string name)
         {
-            DeviceConsole.Execute("tap " + name);
+            // A command finishing on the thread pool keeps its button disabled a moment longer; a person waits for it.
+            for (var i = 0; ; i++)
+            {
+                try { DeviceConsole.Execute("tap " + name); break; }
+                catch (InvalidOperationException e) when (e.Message == "it is disabled" && i < 40) { Thread.Sleep(50); }
+            }
+
             Idle();
         }
 
