@@ -6,7 +6,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using MobileTimesheet.Controls.ViewCells;
 using MobileTimesheet.Models;
-using MobileTimesheet.Models.Enums;
 using MobileTimesheet.Modules.Timesheets;
 using MobileTimesheet.Services.Employee.Profile;
 using MobileTimesheet.Services.Timesheet;
@@ -120,7 +119,7 @@ namespace MobileTimesheet.Modules.Calendars
             // so the same row can be chosen again.
             this.WhenAnyValue(x => x.SelectedTimesheet)
                 .Where(x => x != null)
-                .SelectMany(OpenTimesheet)
+                .SelectMany(x => MyTimesheetsViewModel.OpenTimesheet(NavigationService, x))
                 .Do(x => SelectedTimesheet = null)
                 .Subscribe();
 
@@ -152,19 +151,6 @@ namespace MobileTimesheet.Modules.Calendars
         public void ResetTimesheets()
         {
             Timesheets = new List<TimesheetViewModel>();
-        }
-
-        private IObservable<Unit> OpenTimesheet(TimesheetViewModel timesheet)
-        {
-            switch (timesheet.Timesheet.Status)
-            {
-                case TimesheetStatus.Draft:
-                case TimesheetStatus.Declined:
-                    return NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, timesheet.Timesheet));
-
-                default:
-                    return NavigationService.PushPage(new DetailTimesheetViewModel(timesheet.Timesheet));
-            }
         }
     }
 }

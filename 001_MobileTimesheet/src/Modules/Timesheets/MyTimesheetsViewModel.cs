@@ -86,7 +86,7 @@ namespace MobileTimesheet.Modules.Timesheets
 			// same row again raises a new value. The Where drops that null reset.
 			this.WhenAnyValue(x => x.SelectedTimesheet)
 			    .Where(x => x != null)
-				.SelectMany(OpenTimesheet)
+				.SelectMany(x => OpenTimesheet(NavigationService, x))
 				.Do(x => SelectedTimesheet = null)
 				.Subscribe();
 
@@ -185,7 +185,7 @@ namespace MobileTimesheet.Modules.Timesheets
 			IsRefreshing = false;
 		}
 
-		private IObservable<Unit> OpenTimesheet(TimesheetViewModel timesheet)
+		internal static IObservable<Unit> OpenTimesheet(IParameterViewStackService navigationService, TimesheetViewModel timesheet)
 		{
 			// Draft and declined timesheets open in the editor. Every other status opens the
 			// read-only detail page.
@@ -193,10 +193,10 @@ namespace MobileTimesheet.Modules.Timesheets
 			{
 				case TimesheetStatus.Draft:
 				case TimesheetStatus.Declined:
-					return NavigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, timesheet.Timesheet));
+					return navigationService.PushPage(new AddTimesheetViewModel(DateTime.Now, timesheet.Timesheet));
 
 				default:
-					return NavigationService.PushPage(new DetailTimesheetViewModel(timesheet.Timesheet));
+					return navigationService.PushPage(new DetailTimesheetViewModel(timesheet.Timesheet));
 			}
 		}
 
