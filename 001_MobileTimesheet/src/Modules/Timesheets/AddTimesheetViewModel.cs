@@ -269,7 +269,7 @@ namespace MobileTimesheet.Modules.Timesheets
             prevSelectedOvertimeTypeCode = timesheet?.OvertimeTypeCode;
             FillDataInEditMode(timesheet);
             IsOvertimeToggled = IsOvertime;
-            attachmentKey = IsInEditMode ? AttachmentKey(timesheet) : null;
+            attachmentKey = IsInEditMode ? AttachmentHelper.AttachmentKey(timesheet) : null;
 
             // The lookup lists; in edit mode each picker is set to the saved code.
             GetProjects = ReactiveCommand.CreateFromObservable(() => _projectService.GetAllProjects());
@@ -496,13 +496,6 @@ namespace MobileTimesheet.Modules.Timesheets
         }
 
         /// <summary>
-        /// The offline attachments of a timesheet are kept under this key, as on the detail and
-        /// submit pages.
-        /// </summary>
-        private static string AttachmentKey(Timesheet timesheet) =>
-            "Attachment_" + timesheet.ProjectName + "_" + timesheet.ProjectCode + "_" + timesheet.TimesheetDate.Date.ToString("ddMMyyyhhmmss");
-
-        /// <summary>
         /// Validates the form, then adds the new draft or edits the saved one, with its
         /// attachments.
         /// </summary>
@@ -522,7 +515,7 @@ namespace MobileTimesheet.Modules.Timesheets
             }
 
             // A draft whose project or date changed keeps its attachments under the new key only.
-            var savedKey = AttachmentKey(draft);
+            var savedKey = AttachmentHelper.AttachmentKey(draft);
             if (attachmentKey != null && attachmentKey != savedKey)
             {
                 await _timesheetService.RemoveOfflineAttachments(attachmentKey);

@@ -135,7 +135,7 @@ namespace MobileTimesheet.Modules.Timesheets
                 // The key comes only from the project name, project code and timesheet date. Each
                 // visit to the same timesheet builds the same key and finds the attachments cached
                 // earlier.
-                attachmentKey = "Attachment_" + timesheet.ProjectName + "_" + timesheet.ProjectCode + "_" + timesheet.TimesheetDate.ToString("ddMMyyyhhmmss");
+                attachmentKey = AttachmentHelper.AttachmentKey(timesheet);
 
                 LoadAttachmentsCommand = ReactiveCommand.CreateFromTask(async () =>
                 {

@@ -11,6 +11,7 @@ using MobileTimesheet.Models.Exceptions;
 using MobileTimesheet.Services.Timesheet;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
+using MobileTimesheet.Helper;
 using Splat;
 using Xamarin.Forms;
 using System.Reactive;
@@ -81,7 +82,7 @@ namespace MobileTimesheet.Modules.Timesheets
                         // This name has to match the folder name used when the attachments were
                         // saved offline. If it doesn't, GetOfflineAttachments finds nothing and
                         // the lookup falls back to the online attachments.
-                        var FolderId = "Attachment_" + timesheet.ProjectName + "_" + timesheet.ProjectCode + "_" + timesheet.TimesheetDate.ToString("ddMMyyyhhmmss");
+                        var FolderId = AttachmentHelper.AttachmentKey(timesheet);
                         string timesheetId = "";
                         try
                         {
