@@ -93,6 +93,17 @@ namespace Xamarin.Essentials
             return Task.CompletedTask;
         }
 
+        public static bool Remove(string key)
+        {
+            lock (Gate)
+            {
+                var values = FileSystem.Load(FileName);
+                var removed = values.Remove(key);
+                FileSystem.Save(FileName, values);
+                return removed;
+            }
+        }
+
         public static void RemoveAll()
         {
             lock (Gate)

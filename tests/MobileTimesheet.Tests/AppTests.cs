@@ -66,7 +66,7 @@ namespace MobileTimesheet.Tests
         {
             SignIn();
             // The server no longer knows the session's token: the next launch's first call is refused.
-            Xamarin.Essentials.Preferences.Set("ACCESS_TOKEN_KEY", "expired");
+            Xamarin.Essentials.SecureStorage.SetAsync("ACCESS_TOKEN_KEY", "expired").Wait();
             Start();
             Assert.Contains("401", Answer("ok"));
             UntilShown<LoginPage>();
@@ -76,6 +76,29 @@ namespace MobileTimesheet.Tests
                 Find<Entry>("EmployeeNumberEntry").Text = "E1001";
                 Find<Entry>("PasswordEntry").Text = "password1";
             });
+            Tap("LoginButton");
+            UntilShown<CalendarPage>();
+        }
+
+        [Fact]
+        public void ALoginThatCannotBeSavedIsShownAndTheNextOneGoesOn()
+        {
+            Start();
+            // The device's preferences cannot be written.
+            var preferences = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "preferences.json");
+            System.IO.File.Delete(preferences);
+            System.IO.Directory.CreateDirectory(preferences);
+            Do(() =>
+            {
+                Find<Entry>("TenantIdEntry").Text = "DEMO";
+                Find<Entry>("EmployeeNumberEntry").Text = "E1001";
+                Find<Entry>("PasswordEntry").Text = "password1";
+            });
+            Tap("LoginButton");
+            Assert.NotNull(Answer("ok"));
+            Assert.IsType<LoginPage>(Current);
+
+            System.IO.Directory.Delete(preferences);
             Tap("LoginButton");
             UntilShown<CalendarPage>();
         }

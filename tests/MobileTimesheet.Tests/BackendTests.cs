@@ -9,6 +9,7 @@ using MobileTimesheet.Commons;
 using MobileTimesheet.Models;
 using MobileTimesheet.Models.Enums;
 using MobileTimesheet.Models.Exceptions;
+using Akavache;
 using AutoMapper;
 using MobileTimesheet.MapperProfiles;
 using MobileTimesheet.Services;
@@ -99,10 +100,13 @@ namespace MobileTimesheet.Tests
             Assert.Equal(3, (await shifts.GetAllShifts()).Count);
             Assert.Equal(2, (await calendar.GetLocations()).Count);
             Assert.Equal(3, (await supervisors.GetSupervisors()).Count);
+            // An empty stored overtime list is fetched again.
+            await BlobCache.Secure.InsertObject<IList<Overtime>>("OVERTIME_KEY", new List<Overtime>());
             Assert.Equal(new[] { "OT1" }, (await overtimes.GetOvertimes("NIGHT")).Select(x => x.Code));
 
-            // With the server out of reach, the cached lists still answer until cleared.
-            Constants.BaseEndpoint = "http://127.0.0.1:9";
+            // With the server out of reach, the cached lists still answer until cleared, online too.
+            await SecureStorage.SetAsync("URI_KEY", Constants.BaseEndpoint = "http://127.0.0.1:9");
+            Assert.Equal(3, (await supervisors.GetSupervisors()).Count);
             Connectivity.NetworkAccess = NetworkAccess.None;
             Assert.Equal(2, (await projects.GetAllProjects()).Count);
             Assert.Equal(2, (await calendar.GetLocations()).Count);

@@ -60,9 +60,11 @@ namespace MobileTimesheet.Tests
             Do(() => { entry.BorderWidth = 2; entry.BorderColor = Color.Red; entry.EntryBackgroundColor = Color.Black; });
             Assert.Equal((6, "#FFFF0000", "#FF000000"), (background.StrokeWidth, background.StrokeColor.ToString(), background.FillColor.ToString()));
 
-            var editor = On(() => new ExtEditor { BorderWidth = 1, BorderColor = Color.Blue, CornerRadius = 5 });
+            // The line colour does not paint over the rounded background and its border.
+            var editor = On(() => new ExtEditor { BorderWidth = 1, BorderColor = Color.Blue, CornerRadius = 5, LineColor = Color.Red });
             var border = (GradientDrawable)Native<EditText>(editor).Background;
             Assert.Equal((3, "#FF0000FF", 15f), (border.StrokeWidth, border.StrokeColor.ToString(), border.CornerRadius));
+            Assert.Null(border.ColorFilter);
             Assert.Equal(new[] { 0, 0, 0, 0 }, Native<EditText>(editor).Padding);
             Do(() => editor.BorderWidth = 4);
             Assert.Equal(12, border.StrokeWidth);

@@ -31,6 +31,17 @@ namespace MobileTimesheet.Tests
                 Assert.Equal(DateTime.Today.AddDays(-daysAgo), Assert.Single(mine.Timesheets).Timesheet.TimesheetDate);
             }
 
+            // A day sent from elsewhere is listed once a date change has refreshed from the server;
+            // the spinner is changed on the main thread only.
+            new MobileTimesheet.Services.Timesheet.LocalTimesheetService().SubmitTimesheet(ModelTests.Day(DateTime.Today.AddDays(-1), 8, 17)).Wait();
+            var offMain = 0;
+            mine.PropertyChanged += (_, e) => offMain += e.PropertyName == nameof(mine.IsRefreshing) && !Xamarin.Forms.Platform.Android.MainLoop.IsMainThread ? 1 : 0;
+            Run(mine.ChangeTab, MyTimesheetTab.Confirmed);
+            Do(() => Find<DatePicker>("DatePickerFrom").Date = DateTime.Today.AddDays(-1));
+            Reloaded();
+            Assert.Equal(DateTime.Today.AddDays(-1), Assert.Single(mine.Timesheets).Timesheet.TimesheetDate);
+            Assert.Equal(0, offMain);
+
             Run(mine.ChangeTab, MyTimesheetTab.Draft);
             Do(() => Find<DatePicker>("DatePickerFrom").Date = DateTime.Today.AddDays(1));
             Reloaded();
@@ -96,16 +107,18 @@ namespace MobileTimesheet.Tests
         {
             SignIn();
             var today = DateTime.Today;
-            // The server already holds a day that overlaps yesterday's draft.
+            // The server already holds a day that overlaps yesterday's morning draft, but not its
+            // afternoon one.
             Timesheets.SubmitTimesheet(Draft(today.AddDays(-1), 6, 10)).Wait();
             Timesheets.DeleteTimesheets(Timesheets.GetAllTimesheets().Wait().Select(x => x.Id)).Wait();
-            Draft(today.AddDays(-1), 9, 17);
+            Draft(today.AddDays(-1), 9, 12);
+            Draft(today.AddDays(-1), 13, 17);
             Draft(today);
 
             Tap("SubmitTimesheetButton");
             UntilShown<SubmitTimesheetsPage>();
             var submit = ViewModel<SubmitTimesheetsViewModel>();
-            Assert.Equal(2, submit.Timesheets.Count);
+            Assert.Equal(3, submit.Timesheets.Count);
             Run(submit.CheckAll);
             Assert.True(submit.Timesheets.All(x => x.IsChecked));
 
@@ -113,8 +126,28 @@ namespace MobileTimesheet.Tests
             Until(() => false);
             Assert.Contains(today.AddDays(-1).ToString("yyyyMMdd") + " : Exists overlapped", Answer("ok"));
             Until(() => submit.Timesheets.Count == 1);
-            Assert.Equal(today.AddDays(-1), Assert.Single(submit.Timesheets).Timesheet.TimesheetDate);
+            Assert.Equal(TimeSpan.FromHours(9), Assert.Single(submit.Timesheets).Timesheet.WorkedHoursFrom);
             Assert.Equal(today.AddDays(-1), Timesheets.GetMyDraftTimesheets().Wait().Single().TimesheetDate);
+        }
+
+        [Fact]
+        public void ASubmitWhoseDraftsCannotBeMarkedShowsTheError()
+        {
+            SignIn();
+            Draft(DateTime.Today);
+            Tap("SubmitTimesheetButton");
+            UntilShown<SubmitTimesheetsPage>();
+            var submit = ViewModel<SubmitTimesheetsViewModel>();
+            Run(submit.CheckAll);
+            // The stored timesheets cannot be written any more.
+            var name = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes("MY_TIMESHEET_KEY")));
+            var stored = System.IO.Directory.GetFiles(Xamarin.Essentials.FileSystem.AppDataDirectory, name + ".json", System.IO.SearchOption.AllDirectories).Single();
+            System.IO.File.Delete(stored);
+            System.IO.Directory.CreateDirectory(stored);
+
+            Tap("SubmitButton");
+            Assert.NotNull(Answer("ok"));
+            Assert.False(Acr.UserDialogs.DeviceDialogs.IsLoading);
         }
     }
 
@@ -163,6 +196,11 @@ namespace MobileTimesheet.Tests
             Tap("PrevButton");
             Until(() => Find<Label>("DateLabel")?.Text?.StartsWith(DateTime.Today.AddDays(-2).ToString("dd ")) == true);
             Assert.True(Find<Button>("NextButton").IsEnabled);
+
+            // The next day's attachments come from the server; a failure to fetch them is shown.
+            Xamarin.Essentials.SecureStorage.SetAsync("URI_KEY", MobileTimesheet.Commons.Constants.BaseEndpoint = "http://127.0.0.1:1").Wait();
+            Tap("NextButton");
+            Assert.Contains("refused", Answer("ok"));
         }
 
         [Fact]
@@ -208,6 +246,27 @@ namespace MobileTimesheet.Tests
         }
     }
 
+    public class CellTests : AppTest
+    {
+        [Fact]
+        public void AReusedCellFollowsItsViewModelWithOneBinding()
+        {
+            Start();
+            foreach (var cell in On(() => new ReactiveUI.XamForms.ReactiveContentView<TimesheetViewModel>[] { new TimesheetViewCell(), new TimesheetHomeViewCell() }))
+            {
+                var models = Enumerable.Range(0, 3).Select(_ => new TimesheetViewModel(new MobileTimesheet.Models.Timesheet { Status = TimesheetStatus.Draft })).ToArray();
+                var changes = 0;
+                Do(() =>
+                {
+                    foreach (var model in models) cell.ViewModel = model;
+                    cell.FindByName<Image>("TimesheetImage").PropertyChanged += (_, e) => changes += e.PropertyName == nameof(Image.Source) ? 1 : 0;
+                    models[2].TimesheetStatus = TimesheetStatus.Approved;
+                });
+                Assert.Equal(1, changes);
+            }
+        }
+    }
+
     public class ConverterTests
     {
         [Fact]
@@ -220,6 +279,24 @@ namespace MobileTimesheet.Tests
             Assert.True(new ToUpperConverter().TryConvert("sepat", typeof(string), null, out var text));
             Assert.Equal("SEPAT", text);
             Assert.False(new ToUpperConverter().TryConvert(null, typeof(string), null, out _));
+        }
+
+        [Fact]
+        public void AMergedStreamEndsWhenBothSourcesHaveEnded()
+        {
+            var left = new System.Reactive.Subjects.Subject<int>();
+            var right = new System.Reactive.Subjects.Subject<int>();
+            var seen = new System.Collections.Generic.List<int>();
+            var ended = false;
+            MobileTimesheet.Extensions.ObservableExtension.Merge(left, right).Subscribe(seen.Add, () => ended = true);
+
+            left.OnNext(1);
+            left.OnCompleted();
+            right.OnNext(2);
+            Assert.False(ended);
+            right.OnCompleted();
+            Assert.Equal(new[] { 1, 2 }, seen);
+            Assert.True(ended);
         }
     }
 }

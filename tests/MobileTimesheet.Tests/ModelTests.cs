@@ -65,6 +65,8 @@ namespace MobileTimesheet.Tests
             Assert.True(PasswordHelper.VerifyPassword("E1", "secret", hash));
             Assert.False(PasswordHelper.VerifyPassword("E1", "Secret", hash));
             Assert.False(PasswordHelper.VerifyPassword("E2", "secret", hash));
+            // Salted: the same credentials are stored differently each time.
+            Assert.NotEqual(hash, PasswordHelper.HashPassword("E1", "secret"));
         }
 
         [Fact]

@@ -83,6 +83,16 @@ namespace MobileTimesheet.Tests
 
             _service.ValidateTimesheets(new[] { submitted, Day(date, 13, 17) });
         }
+
+        [Fact]
+        public async Task AnOfflineAttachmentIsRemovedFromItsList()
+        {
+            await _service.AddOfflineAttachments("Attachment_A", new[] { new Attachment { FileName = "a.jpg" }, new Attachment { FileName = "b.jpg" } });
+
+            await _service.RemoveOfflineAttachment("Attachment_A", "a.jpg");
+
+            Assert.Equal(new[] { "b.jpg" }, (await _service.GetOfflineAttachments("Attachment_A")).Select(x => x.FileName));
+        }
     }
 
     public class AuthenticationOfflineTests : DeviceTest
@@ -109,6 +119,8 @@ namespace MobileTimesheet.Tests
         {
             await _service.SaveLoginResponse(new LoginResponse { Token = "t", EmployeeNumber = "E1", Name = "Ann" }, "hash");
             Assert.True(await _service.IsLogin());
+            // The token is kept in secure storage, not in the plain preferences.
+            Assert.Equal(("t", null), ((await _service.GetLoginResponse()).Token, Preferences.Get("ACCESS_TOKEN_KEY", (string)null)));
 
             await _service.Logout();
 

@@ -133,6 +133,15 @@ namespace MobileTimesheet.Tests
             FillForm();
             Do(() => Find<Switch>("OvertimeSwitch").IsToggled = true);
             Assert.True(Find<View>("OvertimeGrid").IsVisible);
+
+            // A night shift's overtime past midnight lies in its worked hours.
+            Pick("ShiftPicker", 1);
+            Pick("OvertimeTypePicker", 0);
+            Do(() => Find<CheckBox>("WorkedHoursNextDayIndicator").IsChecked = Find<CheckBox>("AddOneDayCheckbox").IsChecked = true);
+            Overtime(23, 1, "night");
+            Assert.Equal("OT hours should not overlap with working hours", Answer("ok"));
+            Do(() => Find<CheckBox>("WorkedHoursNextDayIndicator").IsChecked = Find<CheckBox>("AddOneDayCheckbox").IsChecked = false);
+            Pick("ShiftPicker", 0);
             Pick("OvertimeTypePicker", 0);
 
             void Overtime(int from, int to, string description)
@@ -155,16 +164,18 @@ namespace MobileTimesheet.Tests
             Overtime(18, 20, "again");
             Assert.Equal("OT Time overlapped with another OT record.", Answer("ok"));
 
-            // Editing hides the row buttons until saved or cancelled; the row shows the edit.
+            // Editing hides the row buttons until saved or cancelled; after a cancel a save adds a
+            // record; the row shows the edit.
             Tap("OverTimesLayout.0.EditOTButton");
             Assert.False(add.OverTimes[0].IsEditVisible);
             Do(() => add.CancelOTCommand.Execute(null));
             Assert.True(add.OverTimes[0].IsEditVisible);
+            Overtime(20, 21, "report");
+            Assert.Equal(new[] { "pump repair", "report" }, add.OverTimes.Select(x => x.OvertimeDescription));
             Tap("OverTimesLayout.0.EditOTButton");
             Overtime(17, 20, "pump fixed");
             Assert.Contains("[0] Edit | Delete | OT Type | 1.5 OT [ 1700 - 2200 ] | Description | pump fixed | OT Time | 17:00 - 20:00 | OT Hours | 3.00", DeviceConsole.Screen());
 
-            Overtime(20, 21, "report");
             Tap("OverTimesLayout.1.DeleteOTButton");
             Assert.Single(add.OverTimes);
             // A shift change answered "No" keeps the shift and its overtime type.

@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading;
 
 namespace MobileTimesheet.Extensions
 {
@@ -16,8 +17,11 @@ namespace MobileTimesheet.Extensions
                 // subject is subscribed first so no early value from either source is missed.
                 var subj = new Subject<T>();
                 disp.Add(subj.Subscribe(obs));
-                disp.Add(source.Subscribe(subj));
-                disp.Add(right.Subscribe(subj));
+                // The merged stream completes only once both sources have completed.
+                var pending = 2;
+                Action completed = () => { if (Interlocked.Decrement(ref pending) == 0) subj.OnCompleted(); };
+                disp.Add(source.Subscribe(subj.OnNext, subj.OnError, completed));
+                disp.Add(right.Subscribe(subj.OnNext, subj.OnError, completed));
                 return disp;
             });
         }

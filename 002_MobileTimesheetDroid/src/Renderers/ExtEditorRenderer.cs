@@ -76,13 +76,15 @@ namespace MobileTimesheet.Droid.Renderers
             gradientDrawable.SetCornerRadius(ViewHelper.GetPxFromDip(_element.CornerRadius, Context));
             gradientDrawable.SetColor(_element.BackgroundColor.ToAndroid());
 
-            nativeControl.SetBackground(gradientDrawable);
-
+            // The line colour tints the platform's own underline background before the rounded
+            // one replaces it, so the background and border colours are not painted over.
             if (nativeControl.Background != null)
             {
                 nativeControl.Background.SetColorFilter(BlendModeColorFilterCompat.
                     CreateBlendModeColorFilterCompat(_element.LineColor.ToAndroid(), BlendModeCompat.SrcAtop));
             }
+
+            nativeControl.SetBackground(gradientDrawable);
 
 
             nativeControl.Gravity = GravityFlags.Top;

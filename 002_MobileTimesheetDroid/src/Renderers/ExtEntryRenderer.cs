@@ -105,11 +105,13 @@ namespace MobileTimesheet.Droid.Renderers
             gradientDrawable.SetColor(_element.EntryBackgroundColor.ToAndroid());
 
 
-            nativeControl.SetBackground(gradientDrawable);
-
+            // As in the editor, the line colour tints the platform's own underline background
+            // before the rounded one replaces it.
             if (nativeControl.Background != null)
                 nativeControl.Background.SetColorFilter(BlendModeColorFilterCompat
                     .CreateBlendModeColorFilterCompat(_element.LineColor.ToAndroid(), BlendModeCompat.SrcAtop));
+
+            nativeControl.SetBackground(gradientDrawable);
 
             // Centred text alignment centres the text both ways; every other alignment only
             // centres it vertically.

@@ -52,8 +52,9 @@ namespace MobileTimesheet.Droid.Renderers
 
             var nativeColors = gradientButton.GradientColors.Select(x => (int)x.ToAndroid()).ToArray();
 
-            // Replaces the earlier drawable reference without disposing it; only DisposeAll
-            // releases the last one.
+            // The earlier drawable is released before it is replaced; DisposeAll releases the last
+            // one.
+            DisposeAll();
             _drawable = new GradientDrawable(GradientDrawable.Orientation.LeftRight, nativeColors);
 
             // CornerRadius is read from Element, so Element must already hold this button.

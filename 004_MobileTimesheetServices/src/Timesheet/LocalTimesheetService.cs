@@ -986,9 +986,9 @@ namespace MobileTimesheet.Services.Timesheet
                 );
             foreach (var yTimesheet in filteredYesterdayTimesheets)
             {
-                // With yesterday at 22:00 to 06:00, a new start at 05:00 throws. Entries whose
-                // start equals their end are exempt.
-                if (timesheet.WorkedHoursFrom >= new TimeSpan(00, 00, 00) && timesheet.WorkedHoursFrom <= yTimesheet.WorkedHoursTo && timesheet.WorkedHoursFrom != timesheet.WorkedHoursTo)
+                // With yesterday at 22:00 to 06:00, a new start at 05:00 throws and one at 06:00
+                // does not. Entries whose start equals their end are exempt.
+                if (timesheet.WorkedHoursFrom >= new TimeSpan(00, 00, 00) && timesheet.WorkedHoursFrom < yTimesheet.WorkedHoursTo && timesheet.WorkedHoursFrom != timesheet.WorkedHoursTo)
                 {
                     throw new Exception("One or more timesheet records is overlapped. Please check and try again.");
                 }
@@ -1034,9 +1034,10 @@ namespace MobileTimesheet.Services.Timesheet
                       return Observable.Return<List<Attachment>>(null);
                   }).SelectMany(x =>
                   {
-                      // Invalidates the cache key equal to attachmentId, which is a different key
-                      // from the list stored under attachmentKey.
-                      return _blobCache.InvalidateObject<Attachment>(attachmentId);
+                      // The attachment whose file name is attachmentId leaves the list stored
+                      // under attachmentKey.
+                      x?.RemoveAll(a => a.FileName == attachmentId);
+                      return x == null ? Observable.Return(Unit.Default) : _blobCache.InsertObject(attachmentKey, x);
                   });
         }
 

@@ -1,6 +1,7 @@
 using ReactiveUI;
 using ReactiveUI.XamForms;
 using System;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -11,6 +12,11 @@ namespace MobileTimesheet.Controls.ViewCells
 	public partial class CheckBoxTimesheetViewCell : ReactiveContentView<CheckBoxTimesheetViewModel>
 	{
 		private readonly ColorTypeConverter _colorTypeConverter;
+
+		/// <summary>
+		/// The bindings made for the current view model; a reused row drops them for the next one.
+		/// </summary>
+		private readonly SerialDisposable _bindings = new SerialDisposable();
 
 		public CheckBoxTimesheetViewCell()
 		{
@@ -27,7 +33,9 @@ namespace MobileTimesheet.Controls.ViewCells
 
 		private void UpdateView(CheckBoxTimesheetViewModel viewModel)
 		{
-			this.Bind(ViewModel, vm => vm.IsChecked, v => v.CheckBox.IsChecked);
+			var bindings = new CompositeDisposable();
+			_bindings.Disposable = bindings;
+			this.Bind(ViewModel, vm => vm.IsChecked, v => v.CheckBox.IsChecked).DisposeWith(bindings);
 
 			ViewTapGesture.Command = new Command(() =>
 			{
@@ -46,8 +54,8 @@ namespace MobileTimesheet.Controls.ViewCells
 			ShiftLabel.Text = ViewModel.ShiftLabel;
 			LocationLabel.Text = viewModel.Location?.ToUpperInvariant();
 
-			this.OneWayBind(ViewModel, vm => vm.StatusLabel, v => v.StatusLabel.Text);
-			this.OneWayBind(ViewModel, vm => vm.StatusColor, v => v.StatusLabel.TextColor, HexToColorConverter);
+			this.OneWayBind(ViewModel, vm => vm.StatusLabel, v => v.StatusLabel.Text).DisposeWith(bindings);
+			this.OneWayBind(ViewModel, vm => vm.StatusColor, v => v.StatusLabel.TextColor, HexToColorConverter).DisposeWith(bindings);
 		}
 
 		private Color HexToColorConverter(string value)

@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 
 using ReactiveUI;
@@ -14,6 +15,11 @@ namespace MobileTimesheet.Controls.ViewCells {
         /// </summary>
         private readonly ColorTypeConverter _colorTypeConverter;
 
+        /// <summary>
+        /// The bindings made for the current entry; a reused cell drops them for the next one.
+        /// </summary>
+        private readonly SerialDisposable _bindings = new SerialDisposable();
+
         public TimesheetHomeViewCell() {
             InitializeComponent();
             _colorTypeConverter = new ColorTypeConverter();
@@ -25,6 +31,8 @@ namespace MobileTimesheet.Controls.ViewCells {
         }
 
         private void PopulateFromViewModel(TimesheetViewModel viewModel) {
+            var bindings = new CompositeDisposable();
+            _bindings.Disposable = bindings;
             // Null-conditional leaves the label empty when the entry has no activity.
             ActivityLabel.Text = viewModel.Activity?.ToUpperInvariant();
             LocationLabel.Text = viewModel.Location?.ToUpperInvariant();
@@ -32,12 +40,12 @@ namespace MobileTimesheet.Controls.ViewCells {
             ProjectNameLabel.Text = viewModel.Project?.ToUpperInvariant();
 
             // These bindings are created again each time a different non-null entry is assigned,
-            // so earlier bindings stay active alongside the new ones.
-            this.OneWayBind(ViewModel, vm => vm.StatusLabel, v => v.StatusLabel.Text);
+            // and the earlier ones are disposed.
+            this.OneWayBind(ViewModel, vm => vm.StatusLabel, v => v.StatusLabel.Text).DisposeWith(bindings);
 
-            this.OneWayBind(ViewModel, vm => vm.StatusColor, v => v.StatusLabel.TextColor, HexToColorConverter);
+            this.OneWayBind(ViewModel, vm => vm.StatusColor, v => v.StatusLabel.TextColor, HexToColorConverter).DisposeWith(bindings);
 
-            this.OneWayBind(ViewModel, vm => vm.ImageSource, v => v.TimesheetImage.Source, FilenameToImageSourceConverter);
+            this.OneWayBind(ViewModel, vm => vm.ImageSource, v => v.TimesheetImage.Source, FilenameToImageSourceConverter).DisposeWith(bindings);
         }
 
         private ImageSource FilenameToImageSourceConverter(string value) {

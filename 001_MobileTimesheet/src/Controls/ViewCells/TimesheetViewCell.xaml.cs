@@ -2,6 +2,7 @@ using MobileTimesheet.Controls.ViewCells;
 using ReactiveUI;
 using ReactiveUI.XamForms;
 using System;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 
 using Xamarin.Forms;
@@ -11,6 +12,11 @@ namespace MobileTimesheet.Controls.ViewCells
     public partial class TimesheetViewCell : ReactiveContentView<TimesheetViewModel>
     {
         private readonly ColorTypeConverter _colorTypeConverter;
+
+        /// <summary>
+        /// The bindings made for the current view model; a reused cell drops them for the next one.
+        /// </summary>
+        private readonly SerialDisposable _bindings = new SerialDisposable();
 
         public TimesheetViewCell()
         {
@@ -29,6 +35,8 @@ namespace MobileTimesheet.Controls.ViewCells
 
         private void PopulateFromViewModel(TimesheetViewModel viewModel)
         {
+            var bindings = new CompositeDisposable();
+            _bindings.Disposable = bindings;
             DateLabel.Text = viewModel.TimesheetDate;
             // These texts are copied once per view model and do not follow later changes. A null
             // value gives an empty label instead of throwing.
@@ -39,9 +47,9 @@ namespace MobileTimesheet.Controls.ViewCells
 
             // Status text, colour and image are bound, so they update whenever the view model
             // raises a change for them.
-            this.OneWayBind(ViewModel, vm => vm.StatusLabel, v => v.StatusLabel.Text);
-            this.OneWayBind(ViewModel, vm => vm.StatusColor, v => v.StatusLabel.TextColor, HexToColorConverter);
-            this.OneWayBind(ViewModel, vm => vm.ImageSource, v => v.TimesheetImage.Source, FilenameToImageSourceConverter);
+            this.OneWayBind(ViewModel, vm => vm.StatusLabel, v => v.StatusLabel.Text).DisposeWith(bindings);
+            this.OneWayBind(ViewModel, vm => vm.StatusColor, v => v.StatusLabel.TextColor, HexToColorConverter).DisposeWith(bindings);
+            this.OneWayBind(ViewModel, vm => vm.ImageSource, v => v.TimesheetImage.Source, FilenameToImageSourceConverter).DisposeWith(bindings);
         }
 
         private ImageSource FilenameToImageSourceConverter(string value)

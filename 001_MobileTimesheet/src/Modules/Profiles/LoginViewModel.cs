@@ -107,7 +107,8 @@ namespace MobileTimesheet.Modules.Profiles
                 .Subscribe()
                 .DisposeWith(Disposable);
             // Saves the login result together with a hash of the credentials as they are when the
-            // result arrives. It then ends loading and navigates on the main thread.
+            // result arrives. It then ends loading and navigates on the main thread. A failure is
+            // shown like a login error, and the next login is saved and navigates again.
             Login
                 .SelectMany(x =>
                 {
@@ -119,6 +120,8 @@ namespace MobileTimesheet.Modules.Profiles
                 .SelectMany(x => Interactions.LoadingFinished.Handle(Unit.Default))
                 .SelectMany(x =>
                     NavigationService.PushPage(new MainViewModel(), null, true))
+                .Do(_ => { }, ex => Interactions.LoadingError.Handle(ex).Subscribe())
+                .Retry()
                 .Subscribe();
             // On platforms other than iOS and Android, VersionNumber stays null.
             if (Device.RuntimePlatform == "iOS")

@@ -687,11 +687,11 @@ namespace MobileTimesheet.Modules.Timesheets
                 workedHoursto = WorkedHoursTo.Add(new TimeSpan(24, 0, 0));
             }
 
-            if (WorkedHoursFrom <= OvertimeHoursFrom && OvertimeHoursFrom < WorkedHoursTo)
+            if (WorkedHoursFrom <= OvertimeHoursFrom && OvertimeHoursFrom < workedHoursto)
             {
                 isFallInWorkingHour = true;
             }
-            else if (WorkedHoursFrom < otToHours && otToHours <= WorkedHoursTo)
+            else if (WorkedHoursFrom < otToHours && otToHours <= workedHoursto)
             {
                 isFallInWorkingHour = true;
             }
@@ -893,14 +893,15 @@ namespace MobileTimesheet.Modules.Timesheets
         public ICommand CancelOTCommand =>
             new Command(() =>
             {
-                // This restores the rows and the button label only. CurrentEditOverTime and the
-                // field values are left as they are.
+                // This restores the rows and the button label and ends the edit, so the next save
+                // adds a record. The field values are left as they are.
                 foreach (var item in OverTimes)
                 {
                     item.BackGroundColor = Color.White;
                     item.IsEditVisible = true;
                     item.IsDeleteVisible = true;
                 }
+                CurrentEditOverTime = null;
                 IsCancelOTVisible = false;
                 SaveOTText = "Add OT";
             });

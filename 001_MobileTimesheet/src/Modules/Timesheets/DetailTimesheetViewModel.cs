@@ -178,7 +178,7 @@ namespace MobileTimesheet.Modules.Timesheets
                 LoadAttachmentsCommand.ThrownExceptions.SelectMany(ex => Interactions.LoadingError.Handle(ex)).Subscribe();
                 // Attachments start loading as soon as the screen is built, without waiting for
                 // the view.
-                LoadAttachmentsCommand.Execute();
+                LoadAttachmentsCommand.Execute().Subscribe();
 
                 DeleteAttachmentCommand = ReactiveCommand.CreateFromTask<Attachment>(async x =>
                 {
@@ -222,9 +222,9 @@ namespace MobileTimesheet.Modules.Timesheets
 
                 Location = timesheet.Location?.Description?.ToUpperInvariant();
 
-                Activity = timesheet.Activity?.Description.ToUpperInvariant();
+                Activity = timesheet.Activity?.Description?.ToUpperInvariant();
 
-                Shift = timesheet.Shift.Description;
+                Shift = timesheet.Shift?.Description;
 
                 // The approver's post ID is shown when the name is null or empty.
                 Approver1 = !string.IsNullOrEmpty(timesheet.App1Name) ? timesheet.App1Name : timesheet.App1PostID;
@@ -323,8 +323,7 @@ namespace MobileTimesheet.Modules.Timesheets
                 GoToNextDetail = ReactiveCommand.CreateFromObservable(
                     () =>
                     {
-                        // IsBusy is cleared in the result handler below. The error path does not
-                        // clear it.
+                        // IsBusy is cleared in the result handler below, or on the error path.
                         IsBusy = true;
                         return nextTimesheetObs;
                     },
@@ -332,6 +331,7 @@ namespace MobileTimesheet.Modules.Timesheets
 
                 GoToNextDetail.ThrownExceptions.Do(ex =>
                 {
+                    IsBusy = false;
                     LogHost.Log(this).Error(ex, "DetailTimesheetViewModel/GoToNextDetail");
                 })
                                .SelectMany(ex => Interactions.LoadingError.Handle(ex))
@@ -370,6 +370,7 @@ namespace MobileTimesheet.Modules.Timesheets
 
                 GoToPrevDetail.ThrownExceptions.Do(ex =>
                 {
+                    IsBusy = false;
                     LogHost.Log(this).Error(ex, "DetailTimesheetViewModel/GoToPrevDetail");
                 })
                     .SelectMany(ex => Interactions.LoadingError.Handle(ex))

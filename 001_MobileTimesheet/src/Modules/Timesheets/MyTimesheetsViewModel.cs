@@ -132,8 +132,8 @@ namespace MobileTimesheet.Modules.Timesheets
 
 			RefreshTimesheets = ReactiveCommand.CreateFromObservable(() => { IsRefreshing = true; return _timesheetService.RefreshTimesheets(); });
 			// Reloading waits until refresh results have stopped arriving for one second. Then all
-			// four tabs are fetched again, not only the active one.
-			RefreshTimesheets.Throttle(TimeSpan.FromSeconds(1))
+			// four tabs are fetched again, not only the active one, on the main thread.
+			RefreshTimesheets.Throttle(TimeSpan.FromSeconds(1), RxApp.MainThreadScheduler)
 						            .Subscribe(x =>
 						            {
 							            IsRefreshing = false;

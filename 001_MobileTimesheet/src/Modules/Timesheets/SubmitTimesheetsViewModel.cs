@@ -36,7 +36,7 @@ namespace MobileTimesheet.Modules.Timesheets
             _timesheetService = timesheetService ?? Locator.Current.GetService<ITimesheetService>();
             DeleteTimesheetInteraction = new Interaction<SubmitTimesheetException, IEnumerable<DateTime>>();
             SourceList<CheckBoxTimesheetViewModel> checkBoxTimesheets = new SourceList<CheckBoxTimesheetViewModel>();
-            List<DateTime> Successdates = new List<DateTime>();
+            List<Guid> SuccessIds = new List<Guid>();
             string batchErrorLog = "";
 
             // IsAllChecked is recomputed from the whole list whenever any item's IsChecked
@@ -64,12 +64,12 @@ namespace MobileTimesheet.Modules.Timesheets
                 // Reset per run, because these locals are captured by both the command and the
                 // exception pipeline.
                 batchErrorLog = "";
-                Successdates = new List<DateTime>();
+                SuccessIds = new List<Guid>();
                 Interactions.LoadingStarted.Handle(Unit.Default).Subscribe();
                 var timesheetsToBeSubmitted = this.Timesheets
                     .Where(v => v.IsChecked);
                 // If this throws, no timesheet is sent, and the exception reaches ThrownExceptions
-                // with Successdates still empty.
+                // with SuccessIds still empty.
                 _timesheetService.ValidateTimesheets(timesheetsToBeSubmitted.Select(x => x.Timesheet));
                 var timesheets = timesheetsToBeSubmitted.Select(x => x.Timesheet);
                 // Where is deferred, so the IsChecked states are read again each time timesheets
@@ -140,7 +140,7 @@ namespace MobileTimesheet.Modules.Timesheets
                         }
                         if (string.IsNullOrEmpty(tsAPIErr))
                         {
-                            Successdates.Add(timesheet.TimesheetDate);
+                            SuccessIds.Add(timesheet.Id);
                         }
                         else
                         {
@@ -155,8 +155,8 @@ namespace MobileTimesheet.Modules.Timesheets
             }, canSubmit);
 
             // This runs only when Submit threw: validation failed, or at least one timesheet
-            // failed. Only drafts recorded in Successdates are deleted locally, so failed ones
-            // stay in the list for a retry.
+            // failed. Only drafts recorded in SuccessIds are deleted locally, so failed ones, even
+            // on the day of a sent one, stay in the list for a retry.
             Submit
                 .ThrownExceptions
                 .SelectMany(ex =>
@@ -182,9 +182,9 @@ namespace MobileTimesheet.Modules.Timesheets
                     {
                         if (checkedTS.TimesheetStatus == TimesheetStatus.Draft)
                         {
-                            // Only the day parts are compared, so the time of day on either date
-                            // does not affect a match.
-                            if (Successdates.Any(sc => sc.Date == checkedTS.Timesheet.TimesheetDate.Date))
+                            // Each draft is matched by its own Id, so another draft of the same day
+                            // that failed is kept.
+                            if (SuccessIds.Contains(checkedTS.Timesheet.Id))
                             {
                                 timesheetsToBeDeleted.Add(checkedTS);
                             }
@@ -225,7 +225,9 @@ namespace MobileTimesheet.Modules.Timesheets
                 {
                     var checkedTimesheets = this.Timesheets.Where(v => v.IsChecked)
                         .Select(v => v.Timesheet.Id);
-                    return _timesheetService.ChangeStatusTimesheet(checkedTimesheets, TimesheetStatus.Submitted);
+                    // A failed status change is shown, and this pipeline stays for the next submit.
+                    return _timesheetService.ChangeStatusTimesheet(checkedTimesheets, TimesheetStatus.Submitted)
+                        .Catch((Exception ex) => Interactions.LoadingError.Handle(ex));
                 })
                 .SelectMany(x => Interactions.LoadingFinished.Handle(Unit.Default))
                 .ObserveOn(RxApp.MainThreadScheduler)

@@ -59,8 +59,10 @@ namespace MobileTimesheet.Services.Employee.Authentication
                 .Catch<LoginResponse, ApiException>(x =>
                 {
                     // API errors are rethrown with the server's message so the UI can show it; a
-                    // body without JSON may throw while being parsed.
-                    throw new Exception(JsonConvert.DeserializeObject<ErrorResponse>(x.Content).Message);
+                    // body without a JSON message gets the generic text.
+                    ErrorResponse error = null;
+                    try { error = JsonConvert.DeserializeObject<ErrorResponse>(x.Content ?? ""); } catch (JsonException) { }
+                    throw new Exception(error?.Message ?? "Error processing request. Please try again later.");
                 });
             }
 
@@ -126,9 +128,9 @@ namespace MobileTimesheet.Services.Employee.Authentication
                 return cacheApiUrl;
             }
 
-            var client = new HttpClient(new HttpClientHandler());
+            using var client = new HttpClient(new HttpClientHandler());
 
-            var response = await client.GetAsync(Constants.TenantDirectoryUrl);
+            using var response = await client.GetAsync(Constants.TenantDirectoryUrl);
 
             if (!response.IsSuccessStatusCode)
             {
@@ -159,7 +161,8 @@ namespace MobileTimesheet.Services.Employee.Authentication
         /// </summary>
         public IObservable<Unit> SaveLoginResponse(LoginResponse loginResponse, string hashedPassword)
         {
-            Preferences.Set(AccessTokenKey, loginResponse.Token);
+            // The access token is a secret, so it is kept in secure storage like the password hash.
+            SecureStorage.SetAsync(AccessTokenKey, loginResponse.Token ?? "").ConfigureAwait(true).GetAwaiter().GetResult();
             // Falls back to the employee number when the response has no Id, as offline responses
             // do.
             Preferences.Set(EmployeeIdKey, loginResponse.Id ?? loginResponse.EmployeeNumber);
@@ -185,12 +188,12 @@ namespace MobileTimesheet.Services.Employee.Authentication
         }
 
         /// <summary>
-        /// Rebuilds the session from Preferences and restores the tenant endpoint; the same value
-        /// is used for both Id and EmployeeNumber.
+        /// Rebuilds the session from Preferences, with the token from SecureStorage, and restores
+        /// the tenant endpoint; the same value is used for both Id and EmployeeNumber.
         /// </summary>
         public IObservable<LoginResponse> GetLoginResponse()
         {
-            var accessToken = Preferences.Get(AccessTokenKey, "");
+            var accessToken = SecureStorage.GetAsync(AccessTokenKey).ConfigureAwait(true).GetAwaiter().GetResult() ?? "";
             var employeeId = Preferences.Get(EmployeeIdKey, "");
             var dept = Preferences.Get(EmployeeDeptKey, "");
             var name = Preferences.Get(EmployeeNameKey, "");
@@ -214,7 +217,7 @@ namespace MobileTimesheet.Services.Employee.Authentication
             this.IsProcessLogout = true;
             try
             {
-                Preferences.Remove(AccessTokenKey);
+                SecureStorage.Remove(AccessTokenKey);
                 Preferences.Remove(EmployeeIdKey);
                 Preferences.Remove(EmployeeDeptKey);
                 Preferences.Remove(EmployeePositionKey);

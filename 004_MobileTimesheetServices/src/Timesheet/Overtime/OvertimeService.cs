@@ -36,8 +36,8 @@ namespace MobileTimesheet.Services.Timesheet.Overtime
         }
 
         /// <summary>
-        /// A missing key becomes null, and null or an empty list falls back to GetAllOvertimes, so
-        /// an empty cached list triggers a fetch.
+        /// A missing key becomes null, and null or an empty list falls back to GetAllOvertimes; an
+        /// empty cached list is dropped first, so it triggers a fetch.
         /// </summary>
         public IObservable<IList<Models.Overtime>> GetOvertimes(string shiftCode)
         {
@@ -46,7 +46,7 @@ namespace MobileTimesheet.Services.Timesheet.Overtime
                 {
                     return Observable.Return<IList<Models.Overtime>>(null);
                 })
-                .SelectMany(x => x != null && x.Any() ? Observable.Return(x) : GetAllOvertimes())
+                .SelectMany(x => x != null && x.Any() ? Observable.Return(x) : _blobCache.InvalidateObject<IList<Models.Overtime>>(OvertimeKey).SelectMany(_ => GetAllOvertimes()))
                 .Select(x => x.Where(v => v.ShiftCode.Trim().Equals(shiftCode, StringComparison.Ordinal)).ToList());
         }
 

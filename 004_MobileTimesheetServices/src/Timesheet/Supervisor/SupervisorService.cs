@@ -28,10 +28,11 @@ namespace MobileTimesheet.Services.Timesheet.Supervisor
 
         public IObservable<IList<Models.Supervisor>> GetSupervisors()
         {
-            // Dropping the cached entry while online forces GetOrFetchObject to fetch fresh data;
-            // offline it keeps whatever was stored, with no expiry set.
+            // Online, a fresh list is fetched and replaces the stored one; if the fetch fails the
+            // stored list is served. Offline it keeps whatever was stored, with no expiry set.
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
-                ClearCache();
+                return GetSupervisorsRemote().SelectMany(x => _blobCache.InsertObject(SupervisorKey, x).Select(_ => x))
+                    .Catch((Exception ex) => _blobCache.GetObject<IList<Models.Supervisor>>(SupervisorKey).Catch((KeyNotFoundException ke) => Observable.Throw<IList<Models.Supervisor>>(ex)));
 
             return _blobCache.GetOrFetchObject(SupervisorKey, () =>
             {
