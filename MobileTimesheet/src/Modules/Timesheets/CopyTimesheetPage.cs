@@ -6,6 +6,9 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileTimesheet.Modules.Timesheets
 {
+    /// <summary>
+    /// Copy timesheet page.
+    /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CopyTimesheetPage : BaseContentPage<CopyTimesheetViewModel>
     {
