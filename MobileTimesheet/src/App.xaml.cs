@@ -38,7 +38,7 @@ namespace MobileTimesheet
             // Forces light mode whatever the device setting, so the fixed colours in App.xaml stay
             // as designed.
             Xamarin.Forms.Application.Current.UserAppTheme = OSAppTheme.Light;
-            var appBoostrapper = new AppBootstrapper();
+            new AppBootstrapper();
             // The bootstrapper is created first because the navigation view is read from
             // Locator.Current.
             MainPage = Locator.Current.GetNavigationView();
@@ -69,7 +69,7 @@ namespace MobileTimesheet
 
             var cache = Akavache.BlobCache.LocalMachine;
 
-            var output = cache.GetOrFetchObject("TEST_KEY", () => new List<Timesheet>().ToObservable())
+            cache.GetOrFetchObject("TEST_KEY", () => new List<Timesheet>().ToObservable())
                 .Do(d => cache.InsertObject("TEST_KEY", d));
 
 

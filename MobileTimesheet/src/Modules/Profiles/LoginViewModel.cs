@@ -124,11 +124,11 @@ namespace MobileTimesheet.Modules.Profiles
                 .Retry()
                 .Subscribe();
             // On platforms other than iOS and Android, VersionNumber stays null.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 VersionNumber = "v" + VersionTracking.CurrentBuild;
             }
-            else if (Device.RuntimePlatform == "Android")
+            else if (Device.RuntimePlatform == Device.Android)
             {
                 VersionNumber = "v" + VersionTracking.CurrentVersion;
             }

@@ -142,11 +142,11 @@ namespace MobileTimesheet.Modules.Profiles
 
             // iOS shows the build number and Android the version string. On any other platform
             // VersionNumber stays null.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 VersionNumber = $"v{VersionTracking.CurrentBuild}";
             }
-            else if (Device.RuntimePlatform == "Android")
+            else if (Device.RuntimePlatform == Device.Android)
             {
                 VersionNumber = $"v{VersionTracking.CurrentVersion}";
             }

@@ -98,7 +98,7 @@ namespace MobileTimesheet.Modules.Timesheets
                     // still set.
                     await System.Threading.Tasks.Task.Delay(1);
                 }
-                else if((Picker)sender != null)
+                else if(sender != null)
                 {
                     ViewModel.PrevSelectedShiftIndex = ((Picker)sender).SelectedIndex;
                 }

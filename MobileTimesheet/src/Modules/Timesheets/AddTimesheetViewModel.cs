@@ -569,11 +569,11 @@ namespace MobileTimesheet.Modules.Timesheets
         {
             // The flag starts true and is cleared by any missing field. True here means the
             // required fields are present.
-            bool haError = SelectedDate > DateTime.MinValue;
-            if (SelectedProject == null) { haError = false; }
-            if (SelectedLocation == null) { haError = false; }
-            if (SelectedActivity == null) { haError = false; }
-            if (SelectedShift == null) { haError = false; }
+            bool isValid = SelectedDate > DateTime.MinValue;
+            if (SelectedProject == null) { isValid = false; }
+            if (SelectedLocation == null) { isValid = false; }
+            if (SelectedActivity == null) { isValid = false; }
+            if (SelectedShift == null) { isValid = false; }
 
             // For training or meeting activities, a blank training/meeting description is only
             // reported when the overtime type or the overtime description is also missing. If both
@@ -587,7 +587,7 @@ namespace MobileTimesheet.Modules.Timesheets
                     if (string.IsNullOrEmpty(TrainingOrMeetingDescription)
                     || string.IsNullOrWhiteSpace(TrainingOrMeetingDescription))
                     {
-                        haError = false;
+                        isValid = false;
                     }
                 }
             }
@@ -609,7 +609,7 @@ namespace MobileTimesheet.Modules.Timesheets
             {
                 throw new InvalidProgramException("Please select at least one approver.");
             }
-            if (!haError)
+            if (!isValid)
             {
                 throw new InvalidProgramException("Please fill all required fields");
             }
@@ -617,7 +617,7 @@ namespace MobileTimesheet.Modules.Timesheets
 
         private void ValidateHours()
         {
-            bool haError = true;
+            bool isValid = true;
             // Non-working-day shifts skip every hour check, because CreateTimesheet stores zero
             // hours for them.
             if (SelectedShift?.IsInWorkingDay == false) { return; }
@@ -630,11 +630,11 @@ namespace MobileTimesheet.Modules.Timesheets
             }
             if ((workedHoursto - WorkedHoursFrom).TotalMinutes <= 0)
             {
-                haError = false;
+                isValid = false;
             }
             // A zero or negative span is only rejected for activities that are not leave. Leave
             // entries may have no worked hours.
-            if (!haError && !SelectedActivity.IsLeave)
+            if (!isValid && !SelectedActivity.IsLeave)
             {
                 throw new InvalidProgramException("You are entering 0 Worked Hours or less. Please enter correct hours or tick +1day if you worked until the next day.");
             }
@@ -656,16 +656,16 @@ namespace MobileTimesheet.Modules.Timesheets
 
         /// <summary>
         /// The result's first item is true when the overtime entry is acceptable. When several
-        /// checks fail, ErrMsg holds the message of the last failing check.
+        /// checks fail, errorMessage holds the message of the last failing check.
         /// </summary>
-        private async Task<Tuple<(bool haError, string ErrMsg)>> ValidateOvertime()
+        private async Task<Tuple<(bool isValid, string errorMessage)>> ValidateOvertime()
         {
-            bool haError = true;
-            string ErrMsg = "";
+            bool isValid = true;
+            string errorMessage = "";
             // Validation passes straight away when overtime is off or when the selected type code
             // is "OT6". In both cases none of the hour, overlap or description checks below run.
             if (!IsOvertime || (IsOvertime && (SelectedOvertimeType?.Code.Equals("OT6") ?? false)))
-                return await Task.FromResult(new Tuple<(bool haError, string ErrMsg)>((haError, ErrMsg)));
+                return await Task.FromResult(new Tuple<(bool isValid, string errorMessage)>((isValid, errorMessage)));
             bool isOvertimeHourValid = true;
             bool isFallInWorkingHour = false;
 
@@ -703,20 +703,20 @@ namespace MobileTimesheet.Modules.Timesheets
             // Overlap between overtime and worked hours is allowed on public-holiday shifts.
             if (isFallInWorkingHour && !SelectedShift.IsPublicHoliday)
             {
-                ErrMsg = "OT hours should not overlap with working hours";
-                haError = false;
+                errorMessage = "OT hours should not overlap with working hours";
+                isValid = false;
             }
 
             if (!isOvertimeHourValid)
             {
-                ErrMsg = "You are entering 0 OT Hours or less. Please enter correct hours or tick +1day if you worked until the next day.";
-                haError = false;
+                errorMessage = "You are entering 0 OT Hours or less. Please enter correct hours or tick +1day if you worked until the next day.";
+                isValid = false;
             }
 
             if ((otToHours - OvertimeHoursFrom).TotalMinutes > 1440)
             {
-                ErrMsg = "OT Hours cannot be more than 24 hours. Please enter correct hours or tick +1day if you worked until the next day.";
-                haError = false;
+                errorMessage = "OT Hours cannot be more than 24 hours. Please enter correct hours or tick +1day if you worked until the next day.";
+                isValid = false;
             }
 
             if (OverTimes != null)
@@ -735,23 +735,23 @@ namespace MobileTimesheet.Modules.Timesheets
 
                 foreach (var item in overTimes)
                 {
-                    var ActualOvertimeHoursTo = item.IsAddOneDay ? item.ActualOvertimeHoursTo.Add(new TimeSpan(24, 0, 0)) : item.ActualOvertimeHoursTo;
+                    var itemOvertimeHoursTo = item.IsAddOneDay ? item.ActualOvertimeHoursTo.Add(new TimeSpan(24, 0, 0)) : item.ActualOvertimeHoursTo;
                     // Two records overlap when either end of one lies strictly inside the other,
                     // or when both have exactly the same start and end. Touching ends do not
                     // count, so 18:00–20:00 and 20:00–22:00 can both be kept. Each existing
                     // record's end gets 24 hours added when its own +1 day flag is set.
                     if (OvertimeHoursFrom > item.ActualOvertimeHoursFrom
-                        && OvertimeHoursFrom < ActualOvertimeHoursTo
+                        && OvertimeHoursFrom < itemOvertimeHoursTo
                         || (otToHours > item.ActualOvertimeHoursFrom
-                        && otToHours < ActualOvertimeHoursTo)
+                        && otToHours < itemOvertimeHoursTo)
                         || (item.ActualOvertimeHoursFrom > OvertimeHoursFrom
                         && item.ActualOvertimeHoursFrom < otToHours)
-                        || (ActualOvertimeHoursTo > OvertimeHoursFrom
-                        && ActualOvertimeHoursTo < otToHours)
-                        || (OvertimeHoursFrom == item.ActualOvertimeHoursFrom && otToHours == ActualOvertimeHoursTo))
+                        || (itemOvertimeHoursTo > OvertimeHoursFrom
+                        && itemOvertimeHoursTo < otToHours)
+                        || (OvertimeHoursFrom == item.ActualOvertimeHoursFrom && otToHours == itemOvertimeHoursTo))
                     {
-                        ErrMsg = "OT Time overlapped with another OT record.";
-                        haError = false;
+                        errorMessage = "OT Time overlapped with another OT record.";
+                        isValid = false;
                     }
                 }
             }
@@ -759,10 +759,10 @@ namespace MobileTimesheet.Modules.Timesheets
             // An empty description fails, but a description made only of spaces passes this check.
             if (string.IsNullOrEmpty(OvertimeDescription))
             {
-                ErrMsg = "Please Enter OT Description.";
-                haError = false;
+                errorMessage = "Please Enter OT Description.";
+                isValid = false;
             }
-            return await Task.FromResult(new Tuple<(bool haError, string ErrMsg)>((haError, ErrMsg)));
+            return await Task.FromResult(new Tuple<(bool isValid, string errorMessage)>((isValid, errorMessage)));
         }
 
         private Timesheet CreateTimesheet(Timesheet timesheet)
@@ -796,27 +796,26 @@ namespace MobileTimesheet.Modules.Timesheets
             // Zero marks a detail row that has not been stored yet.
             timesheetItem.DetailPk = timesheet?.DetailPk ?? 0;
 
-            var t = timesheetItem;
             if (IsOvertime)
             {
                 // The single-record overtime fields are copied from the form's current values. The
                 // full list of records is copied separately.
-                t.OvertimePk = timesheet?.OvertimePk ?? 0;
-                t.OvertimeTypeCode = SelectedOvertimeType.Code;
-                t.ActualOvertimeHoursFrom = OvertimeHoursFrom;
-                t.ActualOvertimeHoursTo = OvertimeHoursTo;
-                t.IsAddOneDay = IsAddOneDay;
-                t.TotalActualOvertimeHours = TotalActualOvertimeHours;
-                t.OvertimeDescription = OvertimeDescription;
-                t.Overtimes = OverTimes.ToList();
+                timesheetItem.OvertimePk = timesheet?.OvertimePk ?? 0;
+                timesheetItem.OvertimeTypeCode = SelectedOvertimeType.Code;
+                timesheetItem.ActualOvertimeHoursFrom = OvertimeHoursFrom;
+                timesheetItem.ActualOvertimeHoursTo = OvertimeHoursTo;
+                timesheetItem.IsAddOneDay = IsAddOneDay;
+                timesheetItem.TotalActualOvertimeHours = TotalActualOvertimeHours;
+                timesheetItem.OvertimeDescription = OvertimeDescription;
+                timesheetItem.Overtimes = OverTimes.ToList();
             }
             // The training/meeting description is only written when the built timesheet reports
             // that field as visible.
-            if (t.IsTrainingMeetingVisible)
+            if (timesheetItem.IsTrainingMeetingVisible)
             {
-                t.TrainingOrMeetingDescription = TrainingOrMeetingDescription;
+                timesheetItem.TrainingOrMeetingDescription = TrainingOrMeetingDescription;
             }
-            return t;
+            return timesheetItem;
         }
 
 
@@ -838,7 +837,7 @@ namespace MobileTimesheet.Modules.Timesheets
                 {
                     await Application.Current.MainPage.DisplayAlert("Alert", "Please select overtime type!", "Ok");
                 }
-                else if (isValidOvertime.Item1.haError)
+                else if (isValidOvertime.Item1.isValid)
                 {
                     // With no record being edited, a new record is added. Otherwise the record
                     // being edited is updated in place, found by reference.
@@ -886,7 +885,7 @@ namespace MobileTimesheet.Modules.Timesheets
                 }
                 else
                 {
-                    await Application.Current.MainPage.DisplayAlert("Alert", isValidOvertime.Item1.ErrMsg, "Ok");
+                    await Application.Current.MainPage.DisplayAlert("Alert", isValidOvertime.Item1.errorMessage, "Ok");
                 }
             });
 

@@ -22,7 +22,7 @@ namespace MobileTimesheet.Modules.Timesheets
         private DatePicker DatePickerFrom;
         private DatePicker DatePickerTo;
         private StackLayout TrainingRootLayout;
-        private Label TrainingDescriptionEditor;
+        private Label TrainingDescriptionLabel;
         private GradientButton SaveButton;
 
         /// <summary>
@@ -325,13 +325,13 @@ namespace MobileTimesheet.Modules.Timesheets
 
             // The description is shown in a read-only Label, styled like a title but with its own
             // font and blue text.
-            TrainingDescriptionEditor = new Label
+            TrainingDescriptionLabel = new Label
             {
                 FontFamily = (string)FindResource("SfProRegular"),
                 Style = (Style)FindResource("TitleLabelStyle"),
                 TextColor = Color.FromHex("#0093E9")
             };
-            descriptionLayout.Children.Add(TrainingDescriptionEditor);
+            descriptionLayout.Children.Add(TrainingDescriptionLabel);
 
             TrainingRootLayout.Children.Add(descriptionLayout);
 

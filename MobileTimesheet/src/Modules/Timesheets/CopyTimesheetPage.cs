@@ -49,7 +49,7 @@ namespace MobileTimesheet.Modules.Timesheets
             Approver1Label.Text = viewModel.Approver1;
             Approver2Label.Text = viewModel.Approver2;
             TrainingRootLayout.IsVisible = viewModel.IsTrainingMeetingVisible;
-            TrainingDescriptionEditor.Text = viewModel.TrainingMeetingDescription;
+            TrainingDescriptionLabel.Text = viewModel.TrainingMeetingDescription;
         }
     }
 }

@@ -82,7 +82,7 @@ namespace MobileTimesheet.Modules.Timesheets
                         // This name has to match the folder name used when the attachments were
                         // saved offline. If it doesn't, GetOfflineAttachments finds nothing and
                         // the lookup falls back to the online attachments.
-                        var FolderId = AttachmentHelper.AttachmentKey(timesheet);
+                        var attachmentKey = AttachmentHelper.AttachmentKey(timesheet);
                         string timesheetId = "";
                         try
                         {
@@ -92,10 +92,10 @@ namespace MobileTimesheet.Modules.Timesheets
                         {
                             tsAPIErr = timesheet.TimesheetDate.ToString("yyyyMMdd") + " : " + ex.Message + "\r\n";
                         }
-                        // FolderId always has the "Attachment_" prefix, so the real gate here is
+                        // attachmentKey always has the "Attachment_" prefix, so the real gate here is
                         // timesheetId. Attachments are only sent for a timesheet the server
                         // accepted.
-                        if (!string.IsNullOrEmpty(FolderId) && !string.IsNullOrEmpty(timesheetId))
+                        if (!string.IsNullOrEmpty(attachmentKey) && !string.IsNullOrEmpty(timesheetId))
                         {
                             try
                             {
@@ -103,7 +103,7 @@ namespace MobileTimesheet.Modules.Timesheets
                                 // Offline attachments take precedence. Online ones are fetched
                                 // only when no offline ones exist, so the two sets are never
                                 // merged.
-                                IEnumerable<Attachment> LstAtts = await _timesheetService.GetOfflineAttachments(FolderId);
+                                IEnumerable<Attachment> LstAtts = await _timesheetService.GetOfflineAttachments(attachmentKey);
                                 if (LstAtts != null && LstAtts.Any())
                                 {
                                     foreach (Attachment item in LstAtts)
@@ -128,7 +128,7 @@ namespace MobileTimesheet.Modules.Timesheets
                                 await _timesheetService.SubmitAttachment(parts, timesheetId, "TMESHT");
                                 // The offline copies have no server key to delete them by; the
                                 // detail page caches the server's copies instead.
-                                await _timesheetService.RemoveOfflineAttachments(FolderId);
+                                await _timesheetService.RemoveOfflineAttachments(attachmentKey);
                             }
                             catch (Exception ex)
                             {
